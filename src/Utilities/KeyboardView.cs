@@ -1,0 +1,8 @@
+using Microsoft.Maui.Controls;
+
+namespace RemotePLC.Utilities
+{
+    public class KeyboardView : Grid
+    {
+    }
+}
