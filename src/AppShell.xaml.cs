@@ -1,3 +1,4 @@
+using RemotePLC.Utilities;
 using RemotePLC.Views;
 using RemotePLC.Views.LogIn;
 using RemotePLC.Views.MonitorMenu;
@@ -12,7 +13,16 @@ namespace RemotePLC
 		/// </summary>
 		public AppShell()
 		{
-			InitializeComponent();
+			try
+			{
+				// A failed InitializeComponent is logged rather than rethrown, so startup
+				// continues.
+				InitializeComponent();
+			}
+			catch (Exception ex)
+			{
+				ErrorLogging.LogError("AppShell::Constructor failed. " + ex.Message);
+			}
             Routing.RegisterRoute("StartMenu", typeof(StartMenu));
             Routing.RegisterRoute("Information", typeof(Information));
             Routing.RegisterRoute("License", typeof(License));

@@ -2825,7 +2825,7 @@ namespace RemotePLC.FENVOTIXComm
                     {
                         UInt16 wCrc = Crc16Calculate2(pData.Skip(10).ToArray(), Convert.ToUInt16(nRet - 10));
 
-                        if (pData[6] != (wCrc & 0xff) && pData[7] != (wCrc / 256))
+                        if (pData[6] != (wCrc & 0xff) || pData[7] != (wCrc / 256))
                         {
                             ret = -2;
                         }

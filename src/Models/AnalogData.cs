@@ -80,20 +80,24 @@ namespace RemotePLC.Models
                         switch (id)
                         {
 
-                            case ModuleID.IO_C0_06AD2DA:
-                            case ModuleID.IO_C0_06AD2DA_H:
-                            case ModuleID.IO_C0_06AD2DA_HA:
-                            case ModuleID.IO_C0_06AD2DA_HC:
+                            case ModuleID.CPUIO_C2_08D1_4VC:
+                            case ModuleID.CPUIO_C2_08D2_4VC:
+                            case ModuleID.CPUIO_C2_08DR_4VC:
+                            case ModuleID.CPUIO_C2_08AR_4VC:
                                 // AnalogIn 2, AnalogOut 2
                                 m_nAnalogInCnt[i] = 2;
                                 m_nAnalogOutCnt[i] = 2;
                                 nReadCount = 8;
                                 break;
 
-                            case ModuleID.IO_C0_06AD4DA:
-                            case ModuleID.IO_C0_06AD4DA_H:
-                            case ModuleID.IO_C0_06AD4DA_HA:
-                            case ModuleID.IO_C0_06AD4DA_HC:
+                            case ModuleID.CPUIO_C2_08D1_6C:
+                            case ModuleID.CPUIO_C2_08D2_6C:
+                            case ModuleID.CPUIO_C2_08DR_6C:
+                            case ModuleID.CPUIO_C2_08AR_6C:
+                            case ModuleID.CPUIO_C2_08D1_6V:
+                            case ModuleID.CPUIO_C2_08D2_6V:
+                            case ModuleID.CPUIO_C2_08DR_6V:
+                            case ModuleID.CPUIO_C2_08AR_6V:
                                 // AnalogIn 4, AnalogOut 2
                                 m_nAnalogInCnt[i] = 4;
                                 m_nAnalogOutCnt[i] = 2;

@@ -291,7 +291,7 @@ namespace RemotePLC.Models
         {
             InitializeCommLayer();
             FENVOTIXComm.FENVOTIXComm.ECommResults ret=await FenvotixComm.StartSession();
-            if (ret != FENVOTIXComm.FENVOTIXComm.ECommResults.Success)
+            if (ret != FENVOTIXComm.FENVOTIXComm.ECommResults.StartSession_OK)
                 return ret;
             
             if(!(await Login()))

@@ -4,7 +4,7 @@ using RemotePLC.Utilities;
 using System;
 using System.Collections.Generic;
 
-using static RemotePLC.Utilities.ModuleInfo;
+using RemotePLC.Utilities.ModuleInfo;
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
 using ModuleInfo_DLL = RemotePLC.Utilities.ModuleInfo;
 

@@ -1,4 +1,4 @@
-using static RemotePLC.Utilities.ModuleInfo;
+using RemotePLC.Utilities.ModuleInfo;
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
 using Microsoft.Maui.Graphics;
 
@@ -19,7 +19,7 @@ namespace RemotePLC.Utilities
         {
             // True for either of two contiguous ID ranges, so a new CPU ID must fall inside one of
             // them or it will not count as a CPU.
-            if (ModuleID.CPU_C05 <= id && id <= ModuleID.CPU_C30A || ModuleID.CPU_C0_CANRS485 <= id && id <= ModuleID.CPU_C0_ENET)
+            if (ModuleID.CPU_C0_12DD1E_2_D <= id && id <= ModuleID.CPU_C2_03_2 || ModuleID.CPU_C0_10DD1E_D <= id && id <= ModuleID.CPU_C0_12ARE_1_D)
                 return true;
             else
                 return false;
@@ -144,13 +144,13 @@ namespace RemotePLC.Utilities
             {
                 switch (ID)
                 {
-                    case ModuleID.CPU_C10A:
-                    case ModuleID.CPU_C30A:
-                    case ModuleID.CPU_C03A:
+                    case ModuleID.CPU_C2_01:
+                    case ModuleID.CPU_C2_02:
+                    case ModuleID.CPU_C2_03:
                         return 1;
-                    case ModuleID.CPU_C60A:
-                    case ModuleID.CPU_C120A:
-                    case ModuleID.CPU_C70A:
+                    case ModuleID.CPU_C2_01_2:
+                    case ModuleID.CPU_C2_02_2:
+                    case ModuleID.CPU_C2_03_2:
                         return 2;
                     default:
                         return 0;

@@ -1,8 +1,19 @@
 using RemotePLC.ViewModels.DataViewVM;
 
 namespace RemotePLC.Views;
+[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class DataView_View : ContentPage
 {
+    private sealed partial class PageState
+    {
+        /// <summary>
+        /// Sets nothing, so every field keeps its default or its own initializer, and the page can
+        /// create a state object without arguments.
+        /// </summary>
+        public PageState()
+        {
+        }
+    }
     public DataView_View(DataView_ViewVM vm)
     {
         InitializeComponent();

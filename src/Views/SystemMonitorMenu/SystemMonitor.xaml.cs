@@ -164,9 +164,9 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
             {
 
 
-                // Leaving the Running state stops the loop and clears the flag, so a later
+                // Leaving the Connected state stops the loop and clears the flag, so a later
                 // "StartReadDataFromPLC" message is needed to start it again.
-                if (ClickPLC.APPSTATE != ClickPLC.AppState.Running)
+                if (ClickPLC.APPSTATE != ClickPLC.AppState.Connected)
                 {
                     bIsUserLoggedOut = false;
                     return;
