@@ -2,7 +2,6 @@ using Microsoft.Maui.LifecycleEvents;
 using RemotePLC.PopupViewModels;
 using RemotePLC.PopupViews;
 using RemotePLC.CustomRenderer;
-using RemotePLC.Platforms.Android.Renderers;
 using RemotePLC.ViewModels;
 using RemotePLC.Views;
 using RemotePLC.Views.MonitorMenu;

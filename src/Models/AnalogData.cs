@@ -1,5 +1,4 @@
 using RemotePLC.FENVOTIXComm;
-using RemotePLC.Models.FilesFromModbusAndAnalog;
 using RemotePLC.Utilities;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Controls.Shapes;
 using Plugin.BLE.Abstractions.Contracts;
 using RemotePLC.FENVOTIXComm;
@@ -14,7 +12,6 @@ using System.Net.Sockets;
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
 using static RemotePLC.Utilities.Constant;
 using static RemotePLC.Utilities.HelperFunc;
-using Message = RemotePLC.Utilities.HelperFunc.Message;
 using BLE;
 using System.IO;
 

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using BLE.Client.Helpers;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Platform;
 using Plugin.BLE.Abstractions;
 using RemotePLC.Resources;
@@ -13,7 +11,6 @@ using RemotePLC.Utilities;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using static RemotePLC.Utilities.NetworkService;
 using static RemotePLC.Utilities.Constant;
 using Microsoft.Maui.Devices;
 

@@ -11,7 +11,6 @@ using System.Runtime.ConstrainedExecution;
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
 using static RemotePLC.Utilities.GetCurrentTheme;
 using static RemotePLC.Utilities.ColorCodes;
-using static RemotePLC.Utilities.Crc32;
 using System.Text.RegularExpressions;
 using static RemotePLC.Utilities.Constant;
 using static RemotePLC.Utilities.ErrorLogging;

@@ -1,9 +1,6 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using RemotePLC.Models.SQLite;
-using RemotePLC.Pages;
 using RemotePLC.Resources;
-using RemotePLC.Services.Click_Services;
 using RemotePLC.Utilities;
 using System.ComponentModel;
 using System.Net.Sockets;

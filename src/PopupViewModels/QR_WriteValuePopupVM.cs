@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using RemotePLC.Models;
 using RemotePLC.Models.SQLite;

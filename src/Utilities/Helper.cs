@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using ICSharpCode.SharpZipLib.Zip;
 using RemotePLC.Models.JsonData;
 using Microsoft.Maui.Storage;
-using Microsoft.Extensions.Configuration.UserSecrets;
 using RemotePLC.Models;
 using RemotePLC.Models.SQLite;
 using RemotePLC.FENVOTIXComm;

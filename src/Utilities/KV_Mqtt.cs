@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using RemotePLC.FENVOTIXComm;
-using RemotePLC.Resources.Font;
 
 namespace RemotePLC.Utilities
 {

@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using RemotePLC.FENVOTIXComm;
-using RemotePLC.Models.ClickPLC.NetworkType;
 using RemotePLC.Models.JsonData;
 using RemotePLC.Models.SQLite;
 

@@ -3,7 +3,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using RemotePLC.Models;
 using RemotePLC.PopupViewModels;
-using RemotePLC.Properties;
 using RemotePLC.Resources;
 using RemotePLC.Utilities;
 using System;
@@ -126,15 +125,15 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
             set => SetProperty(ref _projectFileProgress, value);
         }
 
-        private Utilities.Color _projectSizeProgressColor;
-        public Utilities.Color ProjectSizeProgressColor
+        private Color _projectSizeProgressColor;
+        public Color ProjectSizeProgressColor
         {
             get => _projectSizeProgressColor;
             set => SetProperty(ref _projectSizeProgressColor, value);
         }
 
-        private Utilities.Color _projectFileProgressColor;
-        public Utilities.Color ProjectFileProgressColor
+        private Color _projectFileProgressColor;
+        public Color ProjectFileProgressColor
         {
             get => _projectFileProgressColor;
             set => SetProperty(ref _projectFileProgressColor, value);
@@ -275,20 +274,20 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
 
                 if ((ProjectSizeProgress * 100) >= 80)
                 {
-                    ProjectSizeProgressColor = Utilities.Color.FromHex((AppTheme == AppTheme.Dark ? "#E11440" : "#FC1D1D"));
+                    ProjectSizeProgressColor = Color.FromHex((AppTheme == AppTheme.Dark ? "#E11440" : "#FC1D1D"));
                 }
                 else
                 {
-                    ProjectSizeProgressColor = Utilities.Color.FromHex((AppTheme == AppTheme.Dark ? "#149A29" : "#1DD50F"));
+                    ProjectSizeProgressColor = Color.FromHex((AppTheme == AppTheme.Dark ? "#149A29" : "#1DD50F"));
                 }
 
                 if ((ProjectFileProgress * 100) >= 80)
                 {
-                    ProjectFileProgressColor = Utilities.Color.FromHex((AppTheme == AppTheme.Dark ? "#E11440" : "#FC1D1D"));
+                    ProjectFileProgressColor = Color.FromHex((AppTheme == AppTheme.Dark ? "#E11440" : "#FC1D1D"));
                 }
                 else
                 {
-                    ProjectFileProgressColor = Utilities.Color.FromHex((AppTheme == AppTheme.Dark ? "#149A29" : "#1DD50F"));
+                    ProjectFileProgressColor = Color.FromHex((AppTheme == AppTheme.Dark ? "#149A29" : "#1DD50F"));
                 }
 
             }
