@@ -128,10 +128,9 @@ namespace BLE
 
 				ConnectParameters connectParameters = new ConnectParameters(autoConnect: true, forceBleTransport: false, ConnectionParameterSet.None);
 
-				// The same token limits the connect attempt to 3 seconds and is later used by
-				// WriteAsync, so once it fires, writes are cancelled too.
-				cts.CancelAfter(3000);
-				await this.Adapter.ConnectToDeviceAsync(device, connectParameters, cts.Token);
+				// The connect attempt has 3 seconds of its own; cts is kept for WriteAsync until
+				// the link drops.
+				await this.Adapter.ConnectToDeviceAsync(device, connectParameters, new CancellationTokenSource(3000).Token);
 				// Compares names only against the first connected device in the adapter's list.
 				if (this.Adapter.ConnectedDevices[0].Name == device.Name)
 				{
