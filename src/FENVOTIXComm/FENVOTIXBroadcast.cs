@@ -23,6 +23,7 @@ namespace RemotePLC.FENVOTIXComm
         }
 
         public IPEndPoint endPoint;
+        public WifiManager.MulticastLock multicastLock;
         private BroadcastResponseParser _responseParser;
 
         public delegate void BroadcastResponseParser(byte[] received);
@@ -41,7 +42,7 @@ namespace RemotePLC.FENVOTIXComm
                 client = new UdpClient(25425);
 
                 Client.EnableBroadcast = true;
-                endPoint = new IPEndPoint(IPAddress.Broadcast, 25425);
+                endPoint = new IPEndPoint(IPAddress.Parse(AppSetting.BroadcastAddress), 25425);
 
                 byte[] packet = GetBrowseCommand();
 
@@ -72,7 +73,7 @@ namespace RemotePLC.FENVOTIXComm
                         var wifiManager = (WifiManager)androidContext.GetSystemService(Android.Content.Context.WifiService)!;
                         // On Android, broadcast datagrams can be dropped while the Wi-Fi multicast
                         // lock is not held.
-                        var multicastLock = wifiManager.CreateMulticastLock("lock");
+                        multicastLock = wifiManager.CreateMulticastLock("lock");
                         multicastLock.SetReferenceCounted(true);
                         multicastLock.Acquire();
                     }
@@ -144,7 +145,7 @@ namespace RemotePLC.FENVOTIXComm
                 client = new UdpClient(25425);
 
                 Client.EnableBroadcast = true;
-                endPoint = new IPEndPoint(IPAddress.Broadcast, 25425);
+                endPoint = new IPEndPoint(IPAddress.Parse(AppSetting.BroadcastAddress), 25425);
 
                 byte[] packet = GetBlinkCommand(ipAddress, MAC);
 

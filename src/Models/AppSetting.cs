@@ -41,6 +41,12 @@ namespace RemotePLC.Models
             get { return GetChecksum(); }
             set { SetChecksum(value); }
         }
+
+        // Where browse and blink are broadcast; a run on one machine points it at its test host.
+        public static string BroadcastAddress
+        {
+            get { return Preferences.Get(nameof(BroadcastAddress), "255.255.255.255"); }
+        }
         static void SaveDataViewType(int dataViewViewType)
         {
             try
@@ -173,7 +179,7 @@ namespace RemotePLC.Models
             {
                 if (CheckSum != 0)
                 {
-                    Preferences.Set((ClickPLC.SelectedPLC.clickID).ToString() + "CheckSum", CheckSum);
+                    Preferences.Set((ClickPLC.SelectedPLC.clickID).ToString() + "CheckSum", (long)CheckSum);
 
                     // "MAC" holds a comma-terminated list of PLC MACs, e.g. "A,B,"; the trailing
                     // comma in the Contains check stops one MAC matching as a prefix of another.
@@ -203,9 +209,8 @@ namespace RemotePLC.Models
             {
                 if (Preferences.ContainsKey((ClickPLC.SelectedPLC.clickID).ToString() + "CheckSum"))
                 {
-                    // The value is stored as uint through the generic Preferences API and cast
-                    // back here.
-                    CheckSum = (uint)Preferences.Get((ClickPLC.SelectedPLC.clickID).ToString() + "CheckSum", CheckSum);
+                    // Preferences take no uint, so the value is stored as a long and cast back here.
+                    CheckSum = (uint)Preferences.Get((ClickPLC.SelectedPLC.clickID).ToString() + "CheckSum", (long)CheckSum);
                 }
 
                 return CheckSum;
