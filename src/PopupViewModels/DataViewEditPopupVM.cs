@@ -457,7 +457,7 @@ namespace RemotePLC.PopupViewModels
                     switch (monitorItem.Value)
                     {
                         case "ON":
-                            monitorItem.BgColorBitValue = GetCurrentTheme.GetCurrentThemeName() != AppTheme.Light ? BitValueONDarkColor : BitValueONColor;
+                            monitorItem.BgColorBitValue = GetCurrentTheme.GetCurrentThemeName() != Microsoft.Maui.ApplicationModel.AppTheme.Light ? BitValueONDarkColor : BitValueONColor;
                             break;
                         case "OFF":
                             monitorItem.BgColorBitValue = DisabledValueColor;

@@ -55,7 +55,7 @@ namespace RemotePLC.Utilities
                     return "Slot.$" + Name.ToLower() + "$.png";
                 }
 
-                if ((Category & (uint)ModuleCategory.SUBCTG_IO) != 0)
+                if ((Category & (uint)ModuleCategory.MAINCTG_IO) != 0)
                 {
                     return "IO.$" + Name.ToLower() + "$.png";
                 }

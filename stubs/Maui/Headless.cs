@@ -33,6 +33,7 @@ namespace Stubs.Host
 		// Maps every element type registered so far, and any other, to this handler.
 		internal static void MapAll(IServiceProvider services)
 		{
+			DependencyService.Register<IFontNamedSizeService, NamedSizes>();
 			var handlers = services.GetRequiredService<IMauiHandlersFactory>().GetCollection();
 			foreach (var type in handlers.Select(d => d.ServiceType).Where(typeof(IElement).IsAssignableFrom).Append(typeof(IElement)).ToList())
 				handlers.AddHandler(type, typeof(Headless));
@@ -59,5 +60,21 @@ namespace Stubs.Host
 
 		public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>
 			GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException("No service " + serviceType);
+	}
+
+	// Android's named font sizes, for styles such as FontSize="Medium".
+	sealed class NamedSizes : IFontNamedSizeService
+	{
+		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+		{
+			NamedSize.Micro => 10,
+			NamedSize.Medium => 17,
+			NamedSize.Large => 22,
+			NamedSize.Caption => 12,
+			NamedSize.Title => 24,
+			NamedSize.Header => 96,
+			NamedSize.Body or NamedSize.Subtitle => 16,
+			_ => 14
+		};
 	}
 }

@@ -300,7 +300,7 @@ namespace RemotePLC.ViewModels.LogInVM
 
                     // The paired list is read on every discovery, so a pairing saved meanwhile is
                     // seen without a restart.
-                    var BLEPairedMACs = Preferences.Get(nameof(BLEPairedMACs), "");
+                    var BLEPairedMACs = Preferences.Get("BLEPairedMACs", "");
                     if (IsBLEAlreadyPaired(BLEPairedMACs, clickPLCObject.MAC, out string oldName))
                     {
                         // Duplicates are found by device object, not MAC, so repeated

@@ -15,6 +15,7 @@ namespace  RemotePLC.ViewModels.LogInVM
     [QueryProperty(nameof(SelectedPLC), "selectedPLC")]
     public class LogInPageVM : MyBaseViewModel
     {
+        public ClickPLC SelectedPLC { get; set; }
 
         private ImageSource _imgSrcBack, _imgSrcAccount, _imgSrcVisibiltyOn, _imgSrcVisibiltyOff;
         /// <summary>

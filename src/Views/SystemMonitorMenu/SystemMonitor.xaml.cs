@@ -9,6 +9,7 @@ using Microsoft.Maui.Devices;
 using RemotePLC.Messages;
 using RemotePLC.Models;
 using RemotePLC.Utilities;
+using RemotePLC.ViewModels;
 using RemotePLC.ViewModels.SystemMonitorVM;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
