@@ -2,10 +2,13 @@
 // their OnCreate; then the shown page is printed as text after each typed command.
 using System.Reflection;
 using Android.Runtime;
+using SkiaSharp.Views.Maui.Controls;
 using Stubs.Host;
+using ZXing.Net.Maui.Controls;
 
 var app = Assembly.Load("RemotePLC");
 AppHost.Said += Console.WriteLine;
+CommunityToolkit.Maui.Alerts.Toast.Shown += text => Console.WriteLine("[toast] " + text);
 AppHost.Start(
 	() => (MauiApplication)Activator.CreateInstance(app.GetType("RemotePLC.MainApplication", true), IntPtr.Zero, JniHandleOwnership.DoNotTransfer),
 	() => (MauiAppCompatActivity)Activator.CreateInstance(app.GetType("RemotePLC.MainActivity", true)));
@@ -19,6 +22,10 @@ var commands = new Dictionary<string, (string Help, Action<string> Run)>
 	["back"] = ("back               the phone's back button", _ => AppHost.Back()),
 	["sleep"] = ("sleep              the app goes to the background", _ => AppHost.Sleep()),
 	["resume"] = ("resume             the app comes back", _ => AppHost.Resume()),
+	["png"] = ("png NAME FILE      saves a canvas's last picture as PNG",
+		a => Console.WriteLine(AppHost.Run(() => ((SKCanvasView)AppHost.Find(a.Split(' ', 2)[0])).SaveAsPng(a.Split(' ', 2)[1])) ? "saved" : "(nothing drawn yet)")),
+	["camera"] = ("camera FILE        hands a picture to the camera view",
+		a => Console.WriteLine(AppHost.Run(() => AppHost.Shown.OfType<CameraBarcodeReaderView>().First().Feed(a)) ?? "(no code in the picture)")),
 	["page"] = ("page               shows the page again", _ => { }),
 };
 

@@ -198,13 +198,16 @@ namespace Stubs.Host
 				entry.Completed();
 		});
 
-		static Element Find(string key)
+		public static Element Find(string key)
 		{
 			var page = CurrentPage;
 			return Tree(page).FirstOrDefault(e => Names(e).Contains(key) || string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
 				?? Tree(page).FirstOrDefault(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
 				?? throw new ArgumentException("Nothing shown is called " + key);
 		}
+
+		// The elements shown on the current page, list rows included.
+		public static List<Element> Shown => Run(() => Tree(CurrentPage).ToList());
 
 		// Its x:Name (a field of the page or view that holds it), AutomationId and StyleId.
 		static IEnumerable<string> Names(Element e)
