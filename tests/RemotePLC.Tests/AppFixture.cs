@@ -1,23 +1,37 @@
+extern alias device;
+using System.Net;
 using Android.Runtime;
+using Plugin.BLE.StandIn;
+using RemotePLC.Models;
+using RemotePLC.ViewModels.LogInVM;
 using Stubs.Host;
+using Device = device::PlcDevice.Device;
 
 namespace RemotePLC.Tests;
 
 // Starts the app once for the tests that drive it, as the phone would, through the stand-in
-// host, with a data folder of its own; those tests run one after another.
+// host, with a data folder of its own, and the PLC stand-in on 127.0.0.1 (UDP and BLE); those
+// tests run one after another.
 public sealed class AppFixture
 {
+    public static Device Device { get; private set; }
+
     public AppFixture()
     {
         string home = Directory.CreateTempSubdirectory("remoteplc-tests").FullName;
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
+        Device = new Device();
+        Device.Start(IPAddress.Loopback, blePort: 0);
+        BleAir.Endpoint = Device.BleEndpoint;
         AppHost.Start(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer), () => new MainActivity());
+        // A browse never leaves this machine.
+        Preferences.Set("BroadcastAddress", "127.0.0.1");
     }
 
     public static Page Shown => AppHost.CurrentPage;
 
-    // Back to the start menu, with nothing left open.
+    // Back to the start menu, with nothing left open and no one logged in.
     public static void Home()
     {
         AppHost.Run(async () =>
@@ -29,13 +43,43 @@ public sealed class AppFixture
             }
             await navigation.PopToRootAsync(false);
         });
+        if (ClickPLC.SelectedPLC?.IsSessionActive == true)
+        {
+            AppHost.Run(() => ClickPLC.SelectedPLC.EndSession(true));
+        }
         AppHost.Settle();
     }
 
     public static void Tap(string text) => Assert.True(AppHost.Tap(text), "nothing answers a tap on " + text);
 
+    // Presses the shown button with this text.
+    public static void Press(string text) =>
+        AppHost.Run(() => ((IButton)AppHost.Shown.OfType<Button>().First(b => b.Text == text)).Clicked());
+
     public static void WaitForPage(string name, int timeoutMs = 5000) =>
         Assert.True(AppHost.WaitFor(() => Shown.GetType().Name == name, timeoutMs), $"{name} is not shown but {Shown.GetType().Name}");
+
+    // Picks the device in the Wi-Fi list as its browse reply would show it and opens LogInPage.
+    public static void OpenLogIn()
+    {
+        Home();
+        Tap("Wi-Fi");
+        WaitForPage("Browse_WiFi");
+        var plc = new ClickPLC(Device.Settings.Name, "127.0.0.1", (Utilities.ModuleID)Device.Settings.Modules[0].Id, Device.Settings.Mac);
+        AppHost.Run(() => ((Browse_WiFi_VM)Shown.BindingContext).UserLogIn = plc);
+        WaitForPage("LogInPage");
+    }
+
+    // Logs in over Wi-Fi and waits for the Monitor page and its first ping.
+    public static void LogIn(string account = "admin", string password = "admin123")
+    {
+        OpenLogIn();
+        AppHost.Type("entryAccntName", account);
+        AppHost.Type("entryPassword", password);
+        Press("Log in");
+        WaitForPage("Monitor", 20000);
+        Assert.True(AppHost.WaitFor(() => ClickPLC.APPSTATE == ClickPLC.AppState.Connected, 10000));
+    }
 }
 
 [CollectionDefinition("App")]
