@@ -26,6 +26,8 @@ var commands = new Dictionary<string, (string Help, Action<string> Run)>
 		a => Console.WriteLine(AppHost.Run(() => ((SKCanvasView)AppHost.Find(a.Split(' ', 2)[0])).SaveAsPng(a.Split(' ', 2)[1])) ? "saved" : "(nothing drawn yet)")),
 	["camera"] = ("camera FILE        hands a picture to the camera view",
 		a => Console.WriteLine(AppHost.Run(() => AppHost.Shown.OfType<CameraBarcodeReaderView>().First().Feed(a)) ?? "(no code in the picture)")),
+	["pref"] = ("pref KEY VALUE     sets a preference, e.g. pref BroadcastAddress 10.77.0.255",
+		a => Preferences.Set(a.Split(' ', 2)[0], a.Split(' ', 2).ElementAtOrDefault(1) ?? "")),
 	["page"] = ("page               shows the page again", _ => { }),
 };
 

@@ -142,45 +142,53 @@ namespace Stubs.Host
 		{
 			bool done = Run(() =>
 			{
-				var e = Find(text);
+				var found = Candidates(text).ToList();
+				if (found.Count == 0)
+					throw new ArgumentException("Nothing shown is called " + text);
 				Activity.DispatchTouchEvent(new Android.Views.MotionEvent(Android.Views.MotionEventActions.Down));
 				if (focused != null)
 					((IView)focused).IsFocused = false;
 				focused = null;
-				if (e is RefreshView pull)
-					return pull.IsRefreshing = true;
-				for (; e != null && e is not Page; e = e.Parent)
-				{
-					if (e is VisualElement { IsEnabled: false })
-						return false;
-					if (e is IButton b)
-					{
-						b.Pressed();
-						b.Released();
-						b.Clicked();
-						return true;
-					}
-					if (e is CheckBox c)
-						return c.IsChecked = !c.IsChecked || true;
-					if (e is Switch sw)
-						return sw.IsToggled = !sw.IsToggled || true;
-					var taps = ((e as View)?.GestureRecognizers ?? (e as GestureElement)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().ToList();
-					if (taps?.Count > 0)
-					{
-						foreach (var t in taps)
-							sendTapped.Invoke(t, new object[] { e as View ?? e.Parent as View, null });
-						return true;
-					}
-					if (e.Parent is SelectableItemsView list && list.SelectionMode != SelectionMode.None)
-					{
-						list.SelectedItem = e.BindingContext;
-						return true;
-					}
-				}
-				return false;
+				return found.Any(TapOne);
 			});
 			Settle();
 			return done;
+		}
+
+		// Taps the element or, failing that, the nearest one holding it that answers a tap.
+		static bool TapOne(Element e)
+		{
+			if (e is RefreshView pull)
+				return pull.IsRefreshing = true;
+			for (; e != null && e is not Page; e = e.Parent)
+			{
+				if (e is VisualElement { IsEnabled: false })
+					return false;
+				if (e is IButton b)
+				{
+					b.Pressed();
+					b.Released();
+					b.Clicked();
+					return true;
+				}
+				if (e is CheckBox c)
+					return c.IsChecked = !c.IsChecked || true;
+				if (e is Switch sw)
+					return sw.IsToggled = !sw.IsToggled || true;
+				var taps = ((e as View)?.GestureRecognizers ?? (e as GestureElement)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().ToList();
+				if (taps?.Count > 0)
+				{
+					foreach (var t in taps)
+						sendTapped.Invoke(t, new object[] { e as View ?? e.Parent as View, null });
+					return true;
+				}
+				if (e.Parent is SelectableItemsView list && list.SelectionMode != SelectionMode.None)
+				{
+					list.SelectedItem = e.BindingContext;
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -198,12 +206,15 @@ namespace Stubs.Host
 				entry.Completed();
 		});
 
-		public static Element Find(string key)
+		public static Element Find(string key) =>
+			Candidates(key).FirstOrDefault() ?? throw new ArgumentException("Nothing shown is called " + key);
+
+		// The shown elements named or showing the key, then those whose text holds it.
+		static IEnumerable<Element> Candidates(string key)
 		{
-			var page = CurrentPage;
-			return Tree(page).FirstOrDefault(e => Names(e).Contains(key) || string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
-				?? Tree(page).FirstOrDefault(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
-				?? throw new ArgumentException("Nothing shown is called " + key);
+			var shown = Tree(CurrentPage).ToList();
+			return shown.Where(e => Names(e).Contains(key) || string.Equals(Text(e), key, StringComparison.OrdinalIgnoreCase))
+				.Concat(shown.Where(e => Text(e)?.Contains(key, StringComparison.OrdinalIgnoreCase) == true));
 		}
 
 		// The elements shown on the current page, list rows included.
