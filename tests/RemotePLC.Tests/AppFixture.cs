@@ -14,16 +14,20 @@ namespace RemotePLC.Tests;
 // tests run one after another.
 public sealed class AppFixture
 {
-    public static Device Device { get; private set; }
+    public static Device Plc { get; private set; }
+    public static string Address { get; private set; }
 
     public AppFixture()
     {
         string home = Directory.CreateTempSubdirectory("remoteplc-tests").FullName;
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
-        Device = new Device();
-        Device.Start(IPAddress.Loopback, blePort: 0);
-        BleAir.Endpoint = Device.BleEndpoint;
+        // A loopback address of this run's own, so runs side by side don't meet.
+        int id = Environment.ProcessId;
+        Address = $"127.{id >> 16 & 255}.{id >> 8 & 255}.{id & 255 | 1}";
+        Plc = new Device();
+        Plc.Start(IPAddress.Parse(Address), blePort: 0);
+        BleAir.Endpoint = Plc.BleEndpoint;
         AppHost.Start(() => new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer), () => new MainActivity());
         // A browse never leaves this machine.
         Preferences.Set("BroadcastAddress", "127.0.0.1");
@@ -45,7 +49,8 @@ public sealed class AppFixture
         });
         if (ClickPLC.SelectedPLC?.IsSessionActive == true)
         {
-            AppHost.Run(() => ClickPLC.SelectedPLC.EndSession(true));
+            AppHost.Run(ClickPLC.OnLogout);
+            Assert.True(AppHost.WaitFor(() => ClickPLC.SelectedPLC == null));
         }
         AppHost.Settle();
     }
@@ -56,8 +61,15 @@ public sealed class AppFixture
     public static void Press(string text) =>
         AppHost.Run(() => ((IButton)AppHost.Shown.OfType<Button>().First(b => b.Text == text)).Clicked());
 
+    // Waits for a toast shown after the given count of toasts.
+    public static void WaitForToast(string text, int since, int timeoutMs = 10000) =>
+        Assert.True(AppHost.WaitFor(() => CommunityToolkit.Maui.Alerts.Toast.History.Skip(since).Contains(text), timeoutMs),
+            "no toast " + text + ": " + string.Join(" / ", CommunityToolkit.Maui.Alerts.Toast.History.Skip(since)));
+
+    public static int Toasts => CommunityToolkit.Maui.Alerts.Toast.History.Count;
+
     public static void WaitForPage(string name, int timeoutMs = 5000) =>
-        Assert.True(AppHost.WaitFor(() => Shown.GetType().Name == name, timeoutMs), $"{name} is not shown but {Shown.GetType().Name}");
+        Assert.True(AppHost.WaitFor(() => Shown.GetType().Name == name, timeoutMs), $"{name} is not shown but {AppHost.Dump()} toasts: {string.Join(" / ", CommunityToolkit.Maui.Alerts.Toast.History)}");
 
     // Picks the device in the Wi-Fi list as its browse reply would show it and opens LogInPage.
     public static void OpenLogIn()
@@ -65,7 +77,7 @@ public sealed class AppFixture
         Home();
         Tap("Wi-Fi");
         WaitForPage("Browse_WiFi");
-        var plc = new ClickPLC(Device.Settings.Name, "127.0.0.1", (Utilities.ModuleID)Device.Settings.Modules[0].Id, Device.Settings.Mac);
+        var plc = new ClickPLC(Plc.Settings.Name, Address, (Utilities.ModuleID)Plc.Settings.Modules[0].Id, Plc.Settings.Mac);
         AppHost.Run(() => ((Browse_WiFi_VM)Shown.BindingContext).UserLogIn = plc);
         WaitForPage("LogInPage");
     }

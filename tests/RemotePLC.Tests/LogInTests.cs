@@ -1,10 +1,12 @@
 using RemotePLC.Models;
+using RemotePLC.Resources;
+using RemotePLC.Utilities;
 using Stubs.Host;
 using static RemotePLC.Tests.AppFixture;
 
 namespace RemotePLC.Tests;
 
-// Logging in to the PLC stand-in, and the project it hands over.
+// Logging in to the PLC stand-in, the project it hands over, and the session that follows.
 [Collection("App")]
 public class LogInTests
 {
@@ -14,9 +16,86 @@ public class LogInTests
         LogIn();
         var plc = ClickPLC.SelectedPLC;
         Assert.Equal(1, plc.clickID);
-        Assert.True(File.Exists(Path.Combine(plc.DirectoryPath, "RemotePLC.sqlite")));
+        foreach (string file in RemotePLCZipParser.FileName.Append(Utilities.Database.Database.DB_NAME))
+        {
+            Assert.True(File.Exists(Path.Combine(plc.DirectoryPath, file)), file);
+        }
         Assert.NotEmpty(plc.addressTable);
-        Assert.True(File.Exists(Path.Combine(plc.DirectoryPath, "Remote PLC Setting.json")));
         Assert.Contains(plc.remotePLCSettingJson.AccountsInfo, a => a.AccountName.ToLower() == "admin");
+    }
+
+    [Fact]
+    public void AWrongPasswordOrAnUnknownAccountIsRefusedAndTheFormStaysUsable()
+    {
+        OpenLogIn();
+        foreach (var (account, message) in new[] { ("admin", AppResource.MessageID_46), ("nobody", AppResource.MessageID_45) })
+        {
+            int since = Toasts;
+            AppHost.Type("entryAccntName", account);
+            AppHost.Type("entryPassword", "wrong");
+            Press("Log in");
+            WaitForToast(message, since);
+            Assert.True(AppHost.WaitFor(() => AppHost.Dump().Contains("[Log in]")));
+            Assert.Equal("LogInPage", Shown.GetType().Name);
+        }
+        AppHost.Type("entryAccntName", "");
+        AppHost.Answers.Enqueue("OK");
+        Press("Log in");
+        AppHost.Settle(300);
+        Assert.Equal("LogInPage", Shown.GetType().Name);
+    }
+
+    [Fact]
+    public void BluetoothLogInReachesMonitor()
+    {
+        Home();
+        Tap("Bluetooth");
+        WaitForPage("Browse_BLE");
+        Assert.True(AppHost.WaitFor(() => AppHost.Dump().Contains(Plc.Settings.Name), 10000), AppHost.Dump());
+        Tap(Plc.Settings.Name);
+        WaitForPage("LogInPage");
+        AppHost.Type("entryAccntName", "operator");
+        AppHost.Type("entryPassword", "op2025");
+        Press("Log in");
+        WaitForPage("Monitor", 20000);
+        Assert.Equal(2, ClickPLC.SelectedPLC.clickID);
+        Assert.Contains("=" + Plc.Settings.Name + "@", Preferences.Get("BLEPairedMACs", ""));
+        Home();
+        Utilities.Constant.APPMODE = Utilities.Constant.AppMode.ModeWiFi;
+    }
+
+    [Fact]
+    public void TheProjectIsReusedWhileItsChecksumStaysAndDownloadedWhenItChanges()
+    {
+        LogIn();
+        string lzi = Path.Combine(ClickPLC.SelectedPLC.DirectoryPath, "data.lzi");
+        var first = File.GetLastWriteTimeUtc(lzi);
+        Thread.Sleep(20);
+        LogIn();
+        Assert.Equal(first, File.GetLastWriteTimeUtc(lzi));
+        uint checksum = Plc.ChangeProject();
+        LogIn();
+        Assert.NotEqual(first, File.GetLastWriteTimeUtc(lzi));
+        Assert.Equal(checksum, AppSetting.CheckSum);
+    }
+
+    [Fact]
+    public void ClearDataAsksThenDeletesTheLocalDataAndPreferences()
+    {
+        LogIn();
+        string folder = ClickPLC.SelectedPLC.DirectoryPath;
+        Home();
+        Tap("Wi-Fi");
+        WaitForPage("Browse_WiFi");
+        Tap("BtnSetting");
+        WaitForPage("Setting");
+        AppHost.Answers.Enqueue("No");
+        Tap("Clear all local PLC data");
+        Assert.True(Directory.Exists(folder));
+        AppHost.Answers.Enqueue("Yes");
+        Tap("Clear all local PLC data");
+        Assert.True(AppHost.WaitFor(() => !Directory.Exists(folder)));
+        Assert.False(Preferences.ContainsKey("1CheckSum"));
+        Preferences.Set("BroadcastAddress", "127.0.0.1");
     }
 }
