@@ -228,9 +228,11 @@ namespace RemotePLC.ViewModels
                 var stack = Shell.Current.Navigation.NavigationStack;
                 string browse = Constant.APPMODE == Constant.AppMode.ModeBLE ? "Browse_BLE" : "Browse_WiFi";
                 int index = stack.ToList().FindLastIndex(p => p != null && p.GetType().Name == browse);
-                if (index > 0 && index < stack.Count - 1)
+                // Each ".." first pops an open modal page (a popup) before the pages below it.
+                int pops = Shell.Current.Navigation.ModalStack.Count + stack.Count - 1 - index;
+                if (index > 0 && pops > 0)
                 {
-                    await Shell.Current.GoToAsync(string.Join("/", Enumerable.Repeat("..", stack.Count - 1 - index)));
+                    await Shell.Current.GoToAsync(string.Join("/", Enumerable.Repeat("..", pops)));
                 }
             }
             catch (Exception ex)

@@ -1,6 +1,6 @@
 // Stand-in for CommunityToolkit.Maui's Popup and ShowPopupAsync: a popup is shown as a modal page.
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.ApplicationModel;
 
 namespace CommunityToolkit.Maui.Views
 {
@@ -27,7 +27,7 @@ namespace CommunityToolkit.Maui.Views
 				return;
 			}
 			var navigation = page.Owner.Navigation;
-			await page.Dispatcher.DispatchAsync(async () =>
+			await MainThread.InvokeOnMainThreadAsync(async () =>
 			{
 				if (navigation.ModalStack.LastOrDefault() == page)
 				{
