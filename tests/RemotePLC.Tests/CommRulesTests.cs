@@ -22,6 +22,33 @@ public class CommRulesTests
     }
 
     [Fact]
+    public void ARequestTheCommLayerBuildsParsesBackAndOneBadCrcByteIsRefused()
+    {
+        var comm = new EtherFENVOTIX("127.0.0.1", false);
+        byte[] Build()
+        {
+            comm.setFunc(0x03);
+            comm.setParam(0x12, 0x34, 0x00, 0x02);
+            Packet p = comm.prepareSend();
+            byte[] buf = new byte[p.length + 14];  // the JSR strip reads 14 bytes past the end
+            Array.Copy(p.data, buf, p.length);
+            Assert.Equal("JSR", System.Text.Encoding.ASCII.GetString(buf, 0, 3));
+            return buf;
+        }
+        byte[] good = Build();
+        uint length = uint.MaxValue;
+        Assert.Equal(0, comm.ProcessRecvdData(good, good.Length - 14, ref length));
+        Assert.Equal("KOP\0", System.Text.Encoding.ASCII.GetString(good, 0, 4));
+        Assert.Equal(new byte[] { 0x4D, 0x01, 0x03, 0x12, 0x34, 0x00, 0x02 }, good.Skip(10).Take(7).ToArray());
+        Assert.Equal(length - 10, (uint)(good[8] | good[9] << 8));
+
+        byte[] bad = Build();
+        bad[14 + 7] ^= 0x01;
+        length = uint.MaxValue;
+        Assert.Equal(-2, comm.ProcessRecvdData(bad, bad.Length - 14, ref length));
+    }
+
+    [Fact]
     public void CipherAppliedTwiceGivesTheInput()
     {
         byte[] key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();

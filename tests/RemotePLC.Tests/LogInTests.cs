@@ -10,6 +10,63 @@ namespace RemotePLC.Tests;
 [Collection("App")]
 public class LogInTests
 {
+    // The browse and the blink go to the stand-in in its network namespace (the app binds UDP
+    // port 25425 here, so the one on loopback steps aside meanwhile).
+    [Fact]
+    public void BrowseListsThePLCAndItsBlinkButtonBlinksIt()
+    {
+        Home();
+        string script = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PlcDevice/netns.sh"));
+        string log = Path.Combine(Path.GetTempPath(), $"plcdev-{Environment.ProcessId}.log");
+        void Run(string verb)
+        {
+            var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(script, verb) { Environment = { ["PLCDEVICE_LOG"] = log } });
+            p.WaitForExit();
+            Assert.True(verb == "down" || p.ExitCode == 0, "netns.sh " + verb);
+        }
+        // One run at a time on this machine owns the namespace and the port.
+        using var machineWide = WaitFor(() => new FileStream(Path.Combine(Path.GetTempPath(), "plcdev.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None));
+        Plc.Stop();
+        WaitFor(() => new System.Net.Sockets.UdpClient(25425)).Dispose();
+        try
+        {
+            Run("down");
+            Run("up");
+            Run("start");
+            Preferences.Set("BroadcastAddress", "10.77.0.255");
+            Tap("Wi-Fi");
+            WaitForPage("Browse_WiFi");
+            Assert.True(AppHost.WaitFor(() => AppHost.Dump().Contains("10.77.0.2")), AppHost.Dump());
+            Thread.Sleep(1500);  // the browse socket closes once replies stop
+            int since = Toasts;
+            AppHost.Run(() => ((ClickPLC)((ViewModels.LogInVM.Browse_WiFi_VM)Shown.BindingContext).LoginInfoList[0]).CmdBlinkButton.Execute(null));
+            WaitForToast(Resources.AppResource.MessageID_50, since);
+            Assert.True(AppHost.WaitFor(() => File.ReadAllText(log).Contains("blink 1")), File.ReadAllText(log));
+        }
+        finally
+        {
+            Run("down");
+            Preferences.Set("BroadcastAddress", "127.0.0.1");
+            Plc.Start(System.Net.IPAddress.Parse(Address), blePort: 0);
+            Plugin.BLE.StandIn.BleAir.Endpoint = Plc.BleEndpoint;
+        }
+    }
+
+    static T WaitFor<T>(Func<T> open)
+    {
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                return open();
+            }
+            catch (Exception) when (i < 600)
+            {
+                Thread.Sleep(500);
+            }
+        }
+    }
+
     [Fact]
     public void LogInReachesMonitorWithTheProjectInPlace()
     {
