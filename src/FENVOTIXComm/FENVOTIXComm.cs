@@ -1458,9 +1458,9 @@ namespace RemotePLC.FENVOTIXComm
             pWData[5] = 0x04;
             pWData[6] = 0x00;
             pWData[7] = 0x04;
+            Packet? response = null;
             try
             {
-                Packet? response = null;
                 int retry = RetryCount;
                 while (retry-- > 0)
                 {
@@ -1486,7 +1486,7 @@ namespace RemotePLC.FENVOTIXComm
             {
                 ErrorLogging.LogError(ex.Message, "Failed to Clear Error History");
             }
-            return false;
+            return response != null && response.IsValid;
         }
         public async System.Threading.Tasks.Task<List<PLCError>> ReadErrorHistory()
         {
@@ -2089,6 +2089,7 @@ namespace RemotePLC.FENVOTIXComm
                     if (mInfo.nModuleID[i] == 0 || (mInfo.nModuleID[i] & 0xFF) == 0xFF)
                     {
                         mInfo.bBlankPLUSIO[i] = true;
+                        mInfo.nModuleID[i] = (uint)ModuleID.INVALID;
                     }
                     else
                     {

@@ -218,10 +218,10 @@ namespace RemotePLC.Models
                     }
                     else
                     {
-                        results =await FenvotixComm.GetAnalogPhysicalValue(nSlotNo - nSLOTCount, nReadSize);
+                        results =await FenvotixComm.GetAnalogPhysicalValue(nSlotNo - nSLOTCount, nReadSize / 2);
                     }
 
-                    for (int i = 0; i < nReadSize; ++i)
+                    for (int i = 0; i < results.Length; ++i)
                     {
                         if (m_bPLUSIO[nSlotNo])
                         {

@@ -378,14 +378,9 @@ namespace RemotePLC.Models
         {
             return (FenvotixComm != null && FenvotixComm.IsSessionActive && APPSTATE == AppState.Connected) ? await FenvotixComm.ReadErrorHistory() : null;
         }
-        /// <summary>
-        /// async void, so callers cannot await it and exceptions are not observed.
-        /// </summary>
-        public async void ClearErrorHistory()
+        public async Task<bool> ClearErrorHistory()
         {
-            if((FenvotixComm != null && FenvotixComm.IsSessionActive))
-                await FenvotixComm.ClearErrorHistory();
-            
+            return (FenvotixComm != null && FenvotixComm.IsSessionActive) && await FenvotixComm.ClearErrorHistory();
         }
         public async Task<PLCInformation> ReadPLCInformation()
         {

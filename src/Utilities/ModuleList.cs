@@ -110,6 +110,18 @@ namespace RemotePLC.Utilities
             // keep it (IO_C0_04AD2DA_1). GetName returns the string exactly as written.
             AddModule(new Module(ModuleID.IO_C0_04AD2DA_1, "C0-4AD2DA-1", 0x410u));
             AddModule(new Module(ModuleID.IO_C0_04AD2DA_2, "C0-4AD2DA-2", 0x410u));
+            AddModule(new Module(ModuleID.IO_C0_04AD, "C0-04AD", 0x404u));
+            AddModule(new Module(ModuleID.IO_C0_08AD_1, "C0-08AD-1", 0x404u));
+            AddModule(new Module(ModuleID.IO_C0_08AD_2, "C0-08AD-2", 0x404u));
+            AddModule(new Module(ModuleID.IO_C0_16ADH_1, "C0-16ADH-1", 0x404u));
+            AddModule(new Module(ModuleID.IO_C0_16ADH_2, "C0-16ADH-2", 0x404u));
+            AddModule(new Module(ModuleID.IO_C0_08DA_1, "C0-08DA-1", 0x408u));
+            AddModule(new Module(ModuleID.IO_C0_08DA_2, "C0-08DA-2", 0x408u));
+            AddModule(new Module(ModuleID.IO_C0_16DAH_1, "C0-16DAH-1", 0x408u));
+            AddModule(new Module(ModuleID.IO_C0_16DAH_2, "C0-16DAH-2", 0x408u));
+            AddModule(new Module(ModuleID.IO_C0_08TD1_1, "C0-08TD1-1", 0x402u));
+            AddModule(new Module(ModuleID.IO_C0_08SDD1, "C0-08SDD1", 0x400u));
+            AddModule(new Module(ModuleID.IO_C0_08SDD2, "C0-08SDD2", 0x400u));
 
             // Each module's entries are appended to its lstLEDs list in call order, and List keeps
             // that order. Changing the order of these calls changes the order consumers see.

@@ -465,7 +465,7 @@ namespace RemotePLC.ViewModels.ErrorHistoryVM
 
                 if (isOK)
                 {
-                    ClickPLC.SelectedPLC.ClearErrorHistory();
+                    await ClickPLC.SelectedPLC.ClearErrorHistory();
                     // Re-reads from the controller after clearing and keeps the current sort:
                     // index 0 gives descending (newest first), 1 gives ascending.
                     await FillErrorList(true, (bViewIndex == 0) ? false : true);

@@ -374,6 +374,10 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
                 string imagePath = $"RemotePLC.Images.SystemMonitor." + moduleData.module.Image;
 
                 bitmapIO[0] = BitmapExtensions.LoadBitmapResource(GetType(), imagePath);
+                if (bitmapIO[0] == null)
+                {
+                    bitmapIO[0] = BitmapExtensions.LoadBitmapResource(GetType(), srcimagenotavailable);
+                }
 
                 CPU.HeightRequest = PortraitHeightRequest;
                 CPU.WidthRequest = CalculateWidth(bitmapIO[0].Width, bitmapIO[0].Height, CPU.HeightRequest);
