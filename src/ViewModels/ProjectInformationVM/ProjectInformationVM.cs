@@ -218,7 +218,7 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
                         string MinScanTime = "";
                         string MaxScanTime = "";
 
-                        short[] c = (short[])await ClickPLC.SelectedPLC.Read2("SD", 10, 3);
+                        ushort[] c = (ushort[])await ClickPLC.SelectedPLC.Read2("SD", 10, 3);
                         if (c != null && c.Length >= 3)
                         {
                             currentScanTime = c[0].ToString();
