@@ -1,4 +1,3 @@
-extern alias device;
 using RemotePLC.Models;
 using RemotePLC.ViewModels.ErrorHistoryVM;
 using RemotePLC.ViewModels.MonitorVM;
@@ -20,7 +19,6 @@ public class SystemMonitorTests
     static void LogInAlone()
     {
         Home();
-        ClickPLC.SelectedPLC = null;
         Thread.Sleep(1500);
         LogIn();
         // The phone's screen gives the window its size; the headless host lays nothing out.
@@ -33,8 +31,6 @@ public class SystemMonitorTests
         AppHost.Run(() => command((MonitorVM)Shown.BindingContext).Execute(null));
         WaitForPage(page, 10000);
     }
-
-    static device::PlcDevice.Device Plc => AppFixture.Device;
 
     static ModuleData Module(string name) => ClickPLC.SelectedPLC.lstModuleData.First(m => m.module.Name == name);
 
