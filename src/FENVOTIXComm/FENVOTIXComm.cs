@@ -2864,6 +2864,8 @@ namespace RemotePLC.FENVOTIXComm
             {
                 ClickPLC.SelectedPLC._ctsPingThread = new CancellationTokenSource();
             }
+            // This loop's own token: EndPing cancels it even when a newer loop has a token of its own.
+            var ctsPing = ClickPLC.SelectedPLC._ctsPingThread;
             try
             {
                 Constant.bIsBackToBePerformed = true;
@@ -2878,7 +2880,7 @@ namespace RemotePLC.FENVOTIXComm
                     {
                         break;
                     }
-                    if (ClickPLC.SelectedPLC != null && ClickPLC.SelectedPLC._ctsPingThread.Token.IsCancellationRequested == true)
+                    if (ClickPLC.SelectedPLC != null && ctsPing.Token.IsCancellationRequested == true)
                     {
                         return false;
                     }

@@ -81,11 +81,14 @@ namespace Microsoft.Maui
 					e.ToHandler(app.Context);
 			}
 
-			// The platform's shell renderer makes the shown section's page.
+			// The platform's shell renderer makes the shown section's page, and the screen gives
+			// the pages its size.
 			void Content(Shell shell)
 			{
 				if (shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
 					Show(content.GetOrCreateContent());
+				var display = DeviceDisplay.Current.MainDisplayInfo;
+				shell.Layout(new Rect(0, 0, display.Width / display.Density, display.Height / display.Density));
 			}
 		}
 

@@ -24,12 +24,13 @@ public class LogInTests
             p.WaitForExit();
             Assert.True(verb == "down" || p.ExitCode == 0, "netns.sh " + verb);
         }
-        // One run at a time on this machine owns the namespace and the port.
+        // One run at a time on this machine owns the namespace and the port (another run's
+        // stand-in on loopback holds the port too: then this fails after half a minute).
         using var machineWide = WaitFor(() => new FileStream(Path.Combine(Path.GetTempPath(), "plcdev.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None));
         Plc.Stop();
-        WaitFor(() => new System.Net.Sockets.UdpClient(25425)).Dispose();
         try
         {
+            WaitFor(() => new System.Net.Sockets.UdpClient(25425)).Dispose();
             Run("down");
             Run("up");
             Run("start");
@@ -47,7 +48,7 @@ public class LogInTests
         {
             Run("down");
             Preferences.Set("BroadcastAddress", "127.0.0.1");
-            Plc.Start(System.Net.IPAddress.Parse(Address), blePort: 0);
+            WaitFor(() => { Plc.Start(System.Net.IPAddress.Parse(Address), blePort: 0); return Plc; });
             Plugin.BLE.StandIn.BleAir.Endpoint = Plc.BleEndpoint;
         }
     }
@@ -60,7 +61,7 @@ public class LogInTests
             {
                 return open();
             }
-            catch (Exception) when (i < 600)
+            catch (Exception) when (i < 60)
             {
                 Thread.Sleep(500);
             }

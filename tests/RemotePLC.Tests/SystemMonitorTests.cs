@@ -14,17 +14,6 @@ namespace RemotePLC.Tests;
 [Collection("App")]
 public class SystemMonitorTests
 {
-    // Logs in once the last session's ping thread has stopped: it goes by ClickPLC.SelectedPLC,
-    // not its own PLC, and would log the new session in again and again.
-    static void LogInAlone()
-    {
-        Home();
-        Thread.Sleep(1500);
-        LogIn();
-        // The phone's screen gives the window its size; the headless host lays nothing out.
-        AppHost.Run(() => Application.Current.MainPage.Layout(new Rect(0, 0, 412, 915)));
-    }
-
     // Runs a PLC-tab command of the Monitor page and waits for its page.
     static void Open(Func<MonitorVM, System.Windows.Input.ICommand> command, string page)
     {
@@ -49,7 +38,7 @@ public class SystemMonitorTests
     [Fact]
     public void SystemMonitorDrawsTheModulesAndItsLedsFollowTheDevice()
     {
-        LogInAlone();
+        LogIn();
         Open(vm => vm.CmdSysMonitorFrame, "SystemMonitor");
         string page = AppHost.Dump();
         foreach (string name in new[] { "C2-03CPU", "C2-14DR", "C0-16ND3", "C0-08TR", "C0-04AD-1" })
@@ -75,7 +64,7 @@ public class SystemMonitorTests
     [Fact]
     public void PhysicalValuesAreConvertedFromTheChannelRanges()
     {
-        LogInAlone();
+        LogIn();
         var ch2 = ClickPLC.SelectedPLC.remotePLCSettingJson.SystemMonitorAnalogValues.IO3.ConfigData[1];
         ch2.unit = 3;
         try
@@ -104,7 +93,7 @@ public class SystemMonitorTests
         Plc.Settings.Slots.Insert(0, new() { Id = 0xFF });
         try
         {
-            LogInAlone();
+            LogIn();
             Open(vm => vm.CmdSysMonitorFrame, "SystemMonitor");
             Assert.Contains("C0-16ADH-1", AppHost.Dump());
             Assert.True(ClickPLC.SelectedPLC.lstModuleData[1].bBlankPLUSIO);
@@ -126,7 +115,7 @@ public class SystemMonitorTests
         var errors = Plc.Errors;
         try
         {
-            LogInAlone();
+            LogIn();
             Open(vm => vm.ImgBtnErrorHistory, "ErrorHistory");
             var vm = (ErrorHistoryVM)AppHost.Run(() => Shown.BindingContext);
             Assert.True(AppHost.WaitFor(() => vm.ErrorHistoryList?.Count == 3));
@@ -183,7 +172,7 @@ public class SystemMonitorTests
     {
         try
         {
-            LogInAlone();
+            LogIn();
             Open(vm => vm.ImgBtnProjectInfo, "ProjectInformation");
             var vm = (ProjectInformationVM)AppHost.Run(() => Shown.BindingContext);
             Assert.True(AppHost.WaitFor(() => vm.LblStatusName == "GOOD"));
