@@ -80,6 +80,10 @@ namespace BLE
 
 		public bool IsScanning => Adapter.IsScanning;
 		public event EventHandler<Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs> DeviceDiscovered;
+		// Passes the platform adapter's discoveries on, on the main thread, to whoever listens now,
+		// so StopScan can detach it.
+		void OnDeviceDiscovered(object sender, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs e) =>
+			MainThread.BeginInvokeOnMainThread(() => DeviceDiscovered?.Invoke(sender, e));
 		/// <summary>
 		/// Takes the platform adapter afresh on each scan; StartScanningForDevicesAsync is not
 		/// awaited, so this returns while scanning is still running.
@@ -90,7 +94,7 @@ namespace BLE
 				Adapter = null;
 			Adapter = CrossBluetoothLE.Current.Adapter;
 			Adapter.ScanMode = ScanMode.LowLatency;
-			Adapter.DeviceDiscovered += DeviceDiscovered;
+			Adapter.DeviceDiscovered += OnDeviceDiscovered;
 			Adapter.StartScanningForDevicesAsync();
 		}
 		/// <summary>
@@ -102,7 +106,7 @@ namespace BLE
 			{
 				if (Adapter != null)
 				{
-					Adapter.DeviceDiscovered -= DeviceDiscovered;
+					Adapter.DeviceDiscovered -= OnDeviceDiscovered;
 					Adapter.StopScanningForDevicesAsync();
 				}
 			}

@@ -127,7 +127,8 @@ namespace RemotePLC.FENVOTIXComm
                     timer.Change(Constant.BroadcastRecvTimeout, Constant.BroadcastRecvTimeout);
 
                     byte[] bytes = Client.EndReceive(res, ref endPoint);
-                    _responseParser.Invoke(bytes);
+                    // The parser fills the page's list, so it runs on the main thread.
+                    MainThread.BeginInvokeOnMainThread(() => _responseParser.Invoke(bytes));
 
                     Client.BeginReceive(OnBrowseResponse, null!);
                 }
