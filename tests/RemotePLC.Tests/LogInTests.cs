@@ -119,6 +119,10 @@ public class LogInTests
         Assert.Equal(2, ClickPLC.SelectedPLC.clickID);
         Assert.Contains("=" + Plc.Settings.Name + "@", Preferences.Get("BLEPairedMACs", ""));
         Home();
+        Tap("Bluetooth");
+        WaitForPage("Browse_BLE");
+        Assert.True(AppHost.WaitFor(() => AppHost.Run(() => ((ViewModels.LogInVM.Browse_BLE_VM)Shown.BindingContext).LoginInfoListPaired.Any(p => p.Name == Plc.Settings.Name)), 10000));
+        Home();
         Utilities.Constant.APPMODE = Utilities.Constant.AppMode.ModeWiFi;
     }
 
