@@ -38,6 +38,9 @@ namespace RemotePLC
             Routing.RegisterRoute("ErrorHistory", typeof(Views.ErrorHistory.ErrorHistory));
             Routing.RegisterRoute("ProjectInformation",typeof(Views.ProjectInformation.ProjectInformation));
             Routing.RegisterRoute("SystemMonitor", typeof(Views.SystemMonitorMenu.SystemMonitor));
+            Routing.RegisterRoute("QR_Main", typeof(Views.QRMenu.QR_Main));
+            Routing.RegisterRoute("QR_ScanResult", typeof(Views.QRMenu.QR_ScanResult));
+            Routing.RegisterRoute("QR_History", typeof(Views.QRMenu.QR_History));
 
 		}
 	}

@@ -65,6 +65,9 @@ namespace RemotePLC
 			builder.Services.AddTransient<Views.ErrorHistory.ErrorHistory>().AddTransient<ErrorHistoryVM>();
 			builder.Services.AddTransient<ProjectInformation>().AddTransient<ProjectInformationVM>();
 			builder.Services.AddTransient<SystemMonitor>().AddTransient<SystemMonitorVM>();
+			builder.Services.AddTransient<Views.QRMenu.QR_Main>().AddTransient<ViewModels.QRVM.QR_MainVM>();
+			builder.Services.AddTransient<Views.QRMenu.QR_ScanResult>().AddTransient<ViewModels.QRVM.QR_ScanResultVM>();
+			builder.Services.AddTransient<Views.QRMenu.QR_History>();
 			return builder.Build();
 		}
 

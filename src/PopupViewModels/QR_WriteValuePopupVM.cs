@@ -245,14 +245,13 @@ namespace RemotePLC.PopupViewModels
             }
         }
 
-        public ICommand CmdWriteBtn => new Command(CmdWriteBtnTapped);
-        private async void CmdWriteBtnTapped()
+        public ICommand CmdWriteBtn => new Command(async () => await CmdWriteBtnTapped());
+        public async Task CmdWriteBtnTapped()
         {
             try
             {
                 ClickPLC plc = ClickPLC.SelectedPLC;
                 //Send the write to the PLC.
-                await plc.Write(itemToWrite.MemType, itemToWrite.Address, itemToWrite.Length, _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue);
                 // The returned flag gates the completion flag write; the scan history row below is
                 // saved whether or not the write succeeded.
                 bool didWrite = await plc.Write(itemToWrite.MemType, itemToWrite.Address, itemToWrite.Length, _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue);

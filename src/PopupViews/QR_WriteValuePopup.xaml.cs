@@ -25,9 +25,8 @@ public partial class QR_WriteValuePopup : Popup
 
     async void OnWriteButtonClicked(object sender, EventArgs e)
     {
-        ((QR_WriteValuePopupVM)BindingContext).CmdWriteBtn.Execute(e);
-        // Execute runs without awaiting anything, so the popup closes right after the command
-        // starts, not after the write finishes.
+        // The popup closes after the write has finished.
+        await ((QR_WriteValuePopupVM)BindingContext).CmdWriteBtnTapped();
         await CloseAsync();
     }
 }

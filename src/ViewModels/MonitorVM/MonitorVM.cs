@@ -1079,15 +1079,19 @@ namespace RemotePLC.ViewModels.MonitorVM
             get { return new Command(CmdQR_MainFrameClicked); }
         }
 
-        private void CmdQR_MainFrameClicked()
+        private async void CmdQR_MainFrameClicked()
         {
             try
             {
-                // With code reader lists in use, the tap does nothing here. Only the empty case
-                // gives feedback.
+                // With code reader lists in use, the code reader opens. The empty case gives a
+                // toast.
                 if (nQRItemCount == 0)
                 {
                     HelperFunc.ShowToast(AppResource.MessageID_31);
+                }
+                else
+                {
+                    await OnPageJump("QR_Main");
                 }
             }
             catch (Exception ex)
@@ -1388,8 +1392,8 @@ namespace RemotePLC.ViewModels.MonitorVM
                 Dictionary<string, object> paramters = null;
                 string sToRetrieveItem = recentSelected.RecentItem;
 
-                // Only data view recents navigate. Entries from other modules, such as the code
-                // reader, are ignored when tapped.
+                // Data view recents open their view; code reader recents open the code reader
+                // with their list.
                 if (recentSelected.RecentModule == "Remote PLC \n Monitor")
                 {
                     paramters = new Dictionary<string, object>()
@@ -1397,6 +1401,14 @@ namespace RemotePLC.ViewModels.MonitorVM
                         {"selectedEngine", sToRetrieveItem}
                     };
                     await OnPageJump("DataView_View", paramters);
+                }
+                else if (recentSelected.RecentModule == "Code\nReader")
+                {
+                    paramters = new Dictionary<string, object>()
+                    {
+                        {"QRRecently", sToRetrieveItem}
+                    };
+                    await OnPageJump("QR_Main", paramters);
                 }
 
 

@@ -8,6 +8,7 @@ using RemotePLC.PopupViews;
 using RemotePLC.Resources;
 using RemotePLC.Utilities;
 using System.Windows.Input;
+using ZXing.Net.Maui;
 
 namespace RemotePLC.ViewModels.QRVM
 {
@@ -490,9 +491,10 @@ namespace RemotePLC.ViewModels.QRVM
                 // The torch is switched off while the popup is up and switched back on afterwards
                 // if the setting is on.
                 FlashOnNavigationFrom().Wait();
-                // A new popup view model is built per write, so no field values carry over from a
-                // previous popup.
-                QR_WriteValuePopupVM qR_WriteValueViewPopupVM = new();
+                // The injected popup view model serves every write of this page; the scanned flag
+                // is cleared so a manual write after a scan is not taken for a scanned one.
+                QR_WriteValuePopupVM qR_WriteValueViewPopupVM = qr_writevalueviewpopupvm;
+                qR_WriteValueViewPopupVM.bIsScannedWrite = false;
                 List<QRDataSQLite> allItems = await ClickPLC.SelectedPLC.DB.GetAllQRAsync();
                 // Match by QRName against the chosen list name; if no stored item has that name,
                 // no popup opens and the scanner stays hidden.
@@ -547,8 +549,7 @@ namespace RemotePLC.ViewModels.QRVM
         #endregion QRWriteCMD
 
         /// <summary>
-        /// Does not raise PropertyChanged, so bindings do not see changes made after they first
-        /// read it.
+        /// Bound to the camera view's IsDetecting; only a real change raises PropertyChanged.
         /// </summary>
         public bool IsScanning
         {
@@ -558,6 +559,7 @@ namespace RemotePLC.ViewModels.QRVM
                 if (!Equals(_isScanning, value))
                 {
                     _isScanning = value;
+                    OnPropertyChanged(nameof(IsScanning));
                 }
             }
         }
@@ -605,9 +607,12 @@ namespace RemotePLC.ViewModels.QRVM
                 return new Command(QRHistoryCommand_Tapped);
             }
         }
-        public void QRHistoryCommand_Tapped()
+        public async void QRHistoryCommand_Tapped()
         {
-            MyBaseViewModel.isDialogOpen();
+            if (!MyBaseViewModel.isDialogOpen())
+            {
+                await OnPageJump("QR_History");
+            }
         }
         #endregion QRHistoryCommand
 
@@ -683,8 +688,41 @@ namespace RemotePLC.ViewModels.QRVM
                 return new Command<object>(BarcodesDetected);
             }
         }
+        /// <summary>
+        /// The camera reports from its own thread, so the work runs on the main thread. With a
+        /// list chosen the first code's text goes to the write popup; without one it is shown on
+        /// the scan result page.
+        /// </summary>
         public void BarcodesDetected(object sender)
         {
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    if (IsScanning)
+                    {
+                        string value = ((BarcodeDetectionEventArgs)sender).Results[0].Value;
+                        if (bIsVibrationOn)
+                        {
+                            _ = VibrateDevice();
+                        }
+                        if (DataWriteDest != AppResource.MessageID_23)
+                        {
+                            ScannedValue = value;
+                            QRWrite(true);
+                        }
+                        else
+                        {
+                            bIsScanResultNavigate = true;
+                            await OnPageJump("QR_ScanResult", new Dictionary<string, object> { { "ScanResult", value } });
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLogging.LogError("QR_MainVM::BarcodesDetected failed. " + ex.Message);
+                }
+            });
         }
 
         #endregion QRScanReadCommand
