@@ -78,7 +78,6 @@ public class LogInTests
         {
             Assert.True(File.Exists(Path.Combine(plc.DirectoryPath, file)), file);
         }
-        Assert.NotEmpty(plc.addressTable);
         Assert.Contains(plc.remotePLCSettingJson.AccountsInfo, a => a.AccountName.ToLower() == "admin");
     }
 

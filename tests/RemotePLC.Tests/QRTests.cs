@@ -16,12 +16,9 @@ namespace RemotePLC.Tests;
 [Collection("App")]
 public class QRTests
 {
-    // Logs in (once the last session's ping thread has stopped: it goes by ClickPLC.SelectedPLC)
-    // and opens the code reader from the Monitor's tile, choosing the list if asked.
+    // Logs in and opens the code reader from the Monitor's tile, choosing the list if asked.
     static QR_MainVM Open(bool list = true)
     {
-        Home();
-        Thread.Sleep(1500);
         LogIn();
         AppHost.Run(() => ((MonitorVM)Shown.BindingContext).CmdQR_MainFrame.Execute(null));
         WaitForPage("QR_Main");
