@@ -478,6 +478,7 @@ namespace RemotePLC.PopupViewModels
                     // still leaves the new value on the item.
                     monitorItem.Value = EntryNewValue;
                 }
+                monitorItem.newValue = monitorItem.Value;
                 monitorItem.CheckBoxValueOnBulkEdit = true;
 
                 // Any caption other than "Write" (bulk-edit mode) only marks the item locally and

@@ -17,6 +17,15 @@ public partial class DataView_View : ContentPage
     public DataView_View(DataView_ViewVM vm)
     {
         InitializeComponent();
+        IOSLstView.ItemTemplate = CreateDataItemTemplate();
+        AndroidCollView.ItemTemplate = new DataTemplate(() =>
+        {
+            var cell = CreateDataItemCell();
+            View row = cell.View;
+            cell.View = null;
+            row.SetBinding(IsEnabledProperty, "IsEnabledViewCell");
+            return row;
+        });
         this.BindingContext = vm;
     }
     protected override void OnSizeAllocated(double width, double height)

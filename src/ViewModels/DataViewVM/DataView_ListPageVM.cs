@@ -91,7 +91,7 @@ namespace RemotePLC.ViewModels.DataViewVM {
                 await OnPageJump("DataView_View",parameters);
 
                 //Add the engine opened to recently list
-                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC " + Environment.NewLine + " Monitor", _engineSelected);
+                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC \n Monitor", _engineSelected);
             }
             catch (Exception ex)
             {

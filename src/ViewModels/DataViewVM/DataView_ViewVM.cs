@@ -82,17 +82,13 @@ namespace RemotePLC.ViewModels.DataViewVM
 
         private void ReadDataFromPLC()
         {
-            // The token source is created lazily, so the loop started after StartReadThread or
-            // StopReadThread has set it to null gets a fresh, uncancelled source.
-            if (this._ctsReadThread == null)
-            {
-                this._ctsReadThread = new CancellationTokenSource();
-            }
+            // Each loop owns its token source and cancels the one before, so only one loop runs.
+            this._ctsReadThread?.Cancel();
+            var cts = this._ctsReadThread = new CancellationTokenSource();
 
             // The polling loop runs on the main thread, so every await yields to the UI instead of
-            // blocking it. It stops when the app state is Disconnected, when the token is
-            // cancelled, or when the token source has been cleared by StartReadThread,
-            // StopReadThread or another copy of this loop.
+            // blocking it. It stops when the app state is Disconnected, when its token is
+            // cancelled, or when the token source has been cleared by StopReadThread.
             MainThread
                 .BeginInvokeOnMainThread(
                 async () =>
@@ -110,11 +106,8 @@ namespace RemotePLC.ViewModels.DataViewVM
                                 {
                                     break;
                                 }
-                                else if (this._ctsReadThread.Token.IsCancellationRequested)
+                                else if (cts.Token.IsCancellationRequested)
                                 {
-                                    // Clearing the field here lets a later ReadDataFromPLC call
-                                    // create a new source instead of reusing the cancelled one.
-                                    this._ctsReadThread = null;
                                     break;
                                 }
 
@@ -143,9 +136,8 @@ namespace RemotePLC.ViewModels.DataViewVM
                                         // Cancellation is checked before every read, so a
                                         // cancelled pass stops at the next item instead of
                                         // finishing the whole list.
-                                        if (this._ctsReadThread.Token.IsCancellationRequested)
+                                        if (cts.Token.IsCancellationRequested)
                                         {
-                                            this._ctsReadThread = null;
                                             break;
                                         }
 
@@ -262,6 +254,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                 {
                     this.bOnce = false;
                     this.IsVisibleSelectedItemView = true;
+                    this.IsVisibleStkListName = true;
                     this.IsVisibleWriteBtn = false;
                     this.IsWriteBtnEnable = false;
                     this.LblSelectedMode = "View Mode";
@@ -1000,15 +993,15 @@ namespace RemotePLC.ViewModels.DataViewVM
 
                 this._tempSelectedPLC = this._selectedPLC;
 
-                // These local instances are never used; the injected popup view models are used
-                // instead.
+                // The view popup's local instance is never used. The edit popup gets a fresh view
+                // model for each tap, so nothing typed earlier carries over.
                 if (this.PageTitle == "Remote PLC Monitor")
                 {
                     var vm = new DataViewPopupVM();
                 }
                 else
                 {
-                    var vm = new DataViewEditPopupVM();
+                    this.datavieweditpopupvm = new DataViewEditPopupVM();
                 }
 
                 this.OnPLCSelection(this._tempSelectedPLC);
@@ -1067,7 +1060,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                     return;
                 }
 
-                if (tempSelectedPLC.IsAddressReadOnly && this.IsToggle)
+                if (tempSelectedPLC.IsAddressReadOnly && (this.IsToggle || this.PageTitle != "Remote PLC Monitor"))
                 {
                     HelperFunc.ShowToast(AppResource.MessageID_3);
                     MyBaseViewModel.closeDialog();
@@ -1084,6 +1077,29 @@ namespace RemotePLC.ViewModels.DataViewVM
                     this.dataviewpopupvm.EntryView2Vlaue = this.SelectedPLC.Value;
                     this.dataviewpopupvm.EntryView2Comment = this.SelectedPLC.Comment;
                     await Application.Current.MainPage.ShowPopupAsync(new DataViewPopup(this.dataviewpopupvm));
+                    MyBaseViewModel.closeDialog();
+                    return;
+                }
+
+                // Under the Edit and Bulk Edit titles, a tap edits the row in DataViewEditPopup:
+                // Edit writes at once, Bulk Edit ticks the row for the bulk write.
+                if (this.PageTitle != "Remote PLC Monitor")
+                {
+                    var editvm = this.datavieweditpopupvm;
+                    bool isBit = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.BIT;
+                    editvm.selectedItem = tempSelectedPLC;
+                    editvm.LblPlcEngineLogin = this.EngineInsp;
+                    editvm.EntryView2Address = tempSelectedPLC.MemoryAddress;
+                    editvm.EntryView2Nickname = tempSelectedPLC.NickName;
+                    editvm.EntryView2Comment = tempSelectedPLC.Comment;
+                    editvm.EntryView2Vlaue = tempSelectedPLC.Value;
+                    editvm.TxtBtnOnBulkOrEdit = this.PageTitle == "Edit" ? "Write" : "OK";
+                    editvm.IsVisibleGridIfAddressText = editvm.IsVisibleEntryNewValue = !isBit;
+                    editvm.IsSwitchWriteValueVisible = isBit;
+                    editvm.IsSwitchWriteValueToggled = tempSelectedPLC.Value == "ON";
+                    editvm.EntryKeyboard = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.INT || tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.INT2 ? Keyboard.Numeric : Keyboard.Text;
+                    editvm.EntryRange = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.TEXT ? string.Format(AppResource.MessageID_71, Constant.CHAR_MIN_RANGE, Convert.ToString(tempSelectedPLC.TypeLength)) : tempSelectedPLC.GetRangeText();
+                    await Application.Current.MainPage.ShowPopupAsync(new DataViewEditPopup(editvm));
                     MyBaseViewModel.closeDialog();
                     return;
                 }
@@ -1429,8 +1445,7 @@ namespace RemotePLC.ViewModels.DataViewVM
         public ICommand SettingClicked => new Microsoft.Maui.Controls.Command<object>(this.SettingClickedCommand);
 
         /// <summary>
-        /// Picking "Cancel" or dismissing the sheet returns "Cancel" or null, and both leave the
-        /// current list unchanged.
+        /// Picking Cancel (MessageID_66) or dismissing the sheet leaves the current list unchanged.
         /// </summary>
         private async void OnEngineInsp()
         {
@@ -1448,10 +1463,10 @@ namespace RemotePLC.ViewModels.DataViewVM
             {
                 Constant.IsActionSheetVisible = true;
                 string selectedList = await Application.Current.MainPage.DisplayActionSheet(AppResource.MessageID_59, AppResource.MessageID_66, null, this.strEngineNames);
-                if (selectedList != null && selectedList != "Cancel")
+                if (selectedList != null && selectedList != AppResource.MessageID_66)
                 {
                     this.UpdateEngineInitial(selectedList);
-                    ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC " + Environment.NewLine + " Monitor", selectedList);
+                    ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC \n Monitor", selectedList);
                 }
             }
             catch (Exception ex)
@@ -2241,7 +2256,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                                         item.ImgValidTick = this.svgtickimageGreen;
                                     }
                                 }
-                                else if (item.ImgValidTick.ToString() != this.svgtickimgyellow.ToString())
+                                else if (item.ImgValidTick.ToString() != this.svgtickimageRed.ToString())
                                 {
                                     item.ImgValidTick = this.svgtickimageRed;
                                 }
@@ -2344,7 +2359,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                             if (newValue != string.Empty)
                             {
                                 long ul_value = long.Parse(newValue, System.Globalization.NumberStyles.HexNumber);
-                                if (ul_value >= (ushort)item.GetMin() && ul_value <= (ushort)item.GetMax())
+                                if (ul_value >= (uint)item.GetMin() && ul_value <= (uint)item.GetMax())
                                 {
                                     if (item.ImgValidTick.ToString() == this.svgtickimgyellow.ToString())
                                     {
@@ -2447,7 +2462,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                 foreach (MonitorItem pLCAddressCharacteristics in this.PLCAddressCharacteristics)
                 {
                     // Write Changes
-                    if (!pLCAddressCharacteristics.IsDummyGridVisible && !pLCAddressCharacteristics.IsAddressReadOnly && pLCAddressCharacteristics.PLCFrameBGColor == Colors.Gray || pLCAddressCharacteristics.PLCFrameBGColor == Colors.LightYellow)
+                    if (!pLCAddressCharacteristics.IsDummyGridVisible && !pLCAddressCharacteristics.IsAddressReadOnly && (pLCAddressCharacteristics.PLCFrameBGColor == Colors.Gray || pLCAddressCharacteristics.PLCFrameBGColor == Colors.LightYellow))
                     {
                         this.IsEnableWrite = false;
                         this.filledItems.Remove(pLCAddressCharacteristics);

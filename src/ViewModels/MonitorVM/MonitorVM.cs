@@ -961,9 +961,7 @@ namespace RemotePLC.ViewModels.MonitorVM
                                 switch (selected.RecentModule)
                                 {
                                     // These strings must match the module text stored by
-                                    // AddToRecently. The data view entry is stored as "Remote PLC
-                                    // " + Environment.NewLine + " Monitor", which equals this text
-                                    // only where Environment.NewLine is "\n".
+                                    // AddToRecently.
                                     case "Remote PLC \n Monitor":
                                         objMonitorRecently.ImgRecently = ImageSource.FromFile("list_alt_fill0_wght400_grad0_opsz.png");
                                         break;
@@ -1025,7 +1023,7 @@ namespace RemotePLC.ViewModels.MonitorVM
                 await OnPageJump("DataView_View", paramters);
                 // The recent entry is recorded after the jump returns. Its module text must match
                 // the "Remote PLC \n Monitor" case used when showing and opening recents.
-                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC " + Environment.NewLine + " Monitor", param.Selectedengine);
+                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC \n Monitor", param.Selectedengine);
             }
             else
             {

@@ -19,4 +19,10 @@ public partial class Monitor : ContentPage
 		base.OnDisappearing();
 		((RemotePLC.ViewModels.MonitorVM.MonitorVM)BindingContext).OnNavigatedFromCommand.Execute(null);
 	}
+
+	protected override bool OnBackButtonPressed()
+	{
+		((RemotePLC.ViewModels.MonitorVM.MonitorVM)BindingContext).CmdLogOutFrame.Execute(null);
+		return true;
+	}
 }
