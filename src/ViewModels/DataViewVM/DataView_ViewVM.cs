@@ -56,7 +56,8 @@ namespace RemotePLC.ViewModels.DataViewVM
             {
                 base.OnNavigatedTo();
 
-                string engine = this.Value;
+                // The list shown last, so a page shown again (after a popup) keeps a switched list.
+                string engine = this.EngineInsp ?? this.Value;
                 this.UpdateEngineInitial(engine);
                 this.FillStaticLegend();
                 this.StartReadThread();
