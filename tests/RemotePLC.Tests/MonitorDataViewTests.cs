@@ -1,7 +1,7 @@
-using CommunityToolkit.Maui.Alerts;
 using RemotePLC.FENVOTIXComm;
 using RemotePLC.Models;
 using RemotePLC.PopupViewModels;
+using RemotePLC.Resources;
 using RemotePLC.ViewModels.DataViewVM;
 using RemotePLC.ViewModels.MonitorVM;
 using Stubs.Host;
@@ -13,10 +13,14 @@ namespace RemotePLC.Tests;
 [Collection("App")]
 public class MonitorDataViewTests
 {
-    // The last session's ping loop watches ClickPLC.SelectedPLC and runs on for a second after the
-    // session ends; a session opened in that time is taken for lost.
+    // Earlier sessions can leave a ping loop behind: one waiting for the answer to its
+    // connection-lost dialog (it keeps setting APPSTATE to Disconnected), answered here with
+    // Logout, and one that watches ClickPLC.SelectedPLC for a second after its session ends.
     static void LogInAfresh(string account = "admin", string password = "admin123")
     {
+        FENVOTIXComm.FENVOTIXComm.nDisconnectDlgSelValue = 1;
+        Thread.Sleep(300);
+        FENVOTIXComm.FENVOTIXComm.nDisconnectDlgSelValue = -1;
         Home();
         Thread.Sleep(1500);
         LogIn(account, password);
@@ -38,8 +42,6 @@ public class MonitorDataViewTests
     static void WaitForValue(DataView_ViewVM vm, string address, string value) =>
         Assert.True(AppHost.WaitFor(() => Row(vm, address).Value == value), $"{address} shows {Row(vm, address).Value}, not {value}");
 
-    static bool Toasted(string text) => AppHost.WaitFor(() => Toast.History.LastOrDefault() == text, 2000);
-
     [Fact]
     public void MenuShowsTheProjectsCountsAndLogoutEndsTheSession()
     {
@@ -52,10 +54,11 @@ public class MonitorDataViewTests
         Assert.True(vm.IsVisiblePLCStack && !vm.IsVisibleMonitorStack);
         Assert.Equal("PLC", vm.PageTitle);
         Assert.True(vm.IsVisibleEnableSysMonitor && vm.IsVisibleEnableErrorHistory && vm.IsVisibleEnableProjectInfo);
+        int sessions = Plc.SessionCount;
         AppHost.Answers.Enqueue("Yes");
         AppHost.Back();
         WaitForPage("StartMenu");
-        Assert.True(AppHost.WaitFor(() => AppFixture.Device.SessionCount == 0));
+        Assert.True(AppHost.WaitFor(() => Plc.SessionCount == sessions - 1));
     }
 
     [Fact]
@@ -65,8 +68,9 @@ public class MonitorDataViewTests
         var vm = (MonitorVM)Shown.BindingContext;
         Assert.True(vm.IsVisibleDisableSysMonitor && vm.IsVisibleDisableCodeReader);
         Tap("TabPLC");
+        int toasts = Toasts;
         Tap("TileErrorHistory");
-        Assert.True(Toasted("This function is not available for this account."));
+        WaitForToast(AppResource.MessageID_31, toasts);
         Tap("TabMonitor");
         Tap("TileDataView");
         WaitForPage("DataView_View");
@@ -77,8 +81,8 @@ public class MonitorDataViewTests
     public void ADataViewReadsTheDeviceSwitchesListAndLayoutAndShowsDetails()
     {
         var vm = OpenList("Setpoints");
-        WaitForValue(vm, "DS1", AppFixture.Device.Get("DS1"));
-        AppFixture.Device.Set("DS1", "777");
+        WaitForValue(vm, "DS1", Plc.Get("DS1"));
+        Plc.Set("DS1", "777");
         WaitForValue(vm, "DS1", "777");
         Assert.Contains(vm.AddressesDispType, t => t.AddressDataTypeFullName == "Floating Point");
 
@@ -90,10 +94,10 @@ public class MonitorDataViewTests
         Assert.Equal(3, AppSetting.DataViewViewType);
         Assert.True(Row(vm, "DD1").IsVisibleNickNameAddressOnSame && !Row(vm, "DD1").IsVisibleAddressInGrid);
 
-        WaitForValue(vm, "DD1", AppFixture.Device.Get("DD1"));
+        WaitForValue(vm, "DD1", Plc.Get("DD1"));
         Tap("Part_Count");
         WaitForPage("PopupPage");
-        Assert.Contains(AppFixture.Device.Get("DD1"), AppHost.Dump());
+        Assert.Contains(Plc.Get("DD1"), AppHost.Dump());
         Tap("Close");
         WaitForPage("DataView_View");
         Assert.Equal("Maintenance", vm.EngineInsp);
@@ -123,19 +127,20 @@ public class MonitorDataViewTests
     public void EditModeWritesChangedRowsRefusesReadOnlyAndAsksBeforeLeaving()
     {
         var vm = OpenList("Line Status");
-        WaitForValue(vm, "DH1", AppFixture.Device.Get("DH1").TrimStart('0'));
+        WaitForValue(vm, "DH1", Plc.Get("DH1").TrimStart('0'));
         Tap("SwitchEditMode");
         Assert.True(vm.IsToggle);
+        int toasts = Toasts;
         Tap("Start_PB");
-        Assert.True(Toasted("This address is read-only."));
+        WaitForToast(AppResource.MessageID_3, toasts);
 
         var dh = Row(vm, "DH1");
         AppHost.Run(() => dh.EntryNewValue = "1F");
         Assert.True(vm.IsEnableWrite);
-        string y1 = AppFixture.Device.Get("Y001") == "ON" ? "OFF" : "ON";
+        string y1 = Plc.Get("Y001") == "ON" ? "OFF" : "ON";
         Tap("Motor_Run");
         Tap("BtnWrite");
-        Assert.True(AppHost.WaitFor(() => AppFixture.Device.Get("DH1") == "001F" && AppFixture.Device.Get("Y001") == y1), AppFixture.Device.Get("DH1"));
+        Assert.True(AppHost.WaitFor(() => Plc.Get("DH1") == "001F" && Plc.Get("Y001") == y1), Plc.Get("DH1"));
 
         Tap("Alarm_Lamp");
         AppHost.Answers.Enqueue("No");
@@ -151,8 +156,9 @@ public class MonitorDataViewTests
     {
         var vm = OpenList("Setpoints");
         Tap("BtnBulkEdit");
+        int toasts = Toasts;
         Tap("AI1_mA");
-        Assert.True(Toasted("This address is read-only."));
+        WaitForToast(AppResource.MessageID_3, toasts);
         foreach (var (nickname, value) in new[] { ("Speed_SP", "432"), ("Temp_SP", "-12.5") })
         {
             Tap(nickname);
@@ -162,8 +168,8 @@ public class MonitorDataViewTests
             WaitForPage("DataView_View");
         }
         Tap("BtnBulkWrite");
-        Assert.True(AppHost.WaitFor(() => AppFixture.Device.Get("DS1") == "432" && AppFixture.Device.Get("DF10") == "-12.5"));
-        Assert.Equal("Writing 2/2", vm.BulkWriteProgressString);
+        Assert.True(AppHost.WaitFor(() => Plc.Get("DS1") == "432" && Plc.Get("DF10") == "-12.5"));
+        Assert.Equal(string.Format(AppResource.MessageID_70, 2, 2), vm.BulkWriteProgressString);
         Assert.Equal("Remote PLC Monitor", vm.PageTitle);
     }
 
