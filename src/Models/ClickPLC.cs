@@ -306,9 +306,8 @@ namespace RemotePLC.Models
 
         public void BeginPing()
         {
-            // Only clears the token; the ping thread is started by the comm layer, and this token
-            // is not passed to it.
-            _ctsPingThread = null;
+            // Stops a ping loop still running; the comm layer's new loop makes a token of its own.
+            EndPing();
             FenvotixComm.PLCPingStartThread();
             
         }

@@ -172,9 +172,15 @@ namespace Stubs.Host
 					return true;
 				}
 				if (e is CheckBox c)
-					return c.IsChecked = !c.IsChecked || true;
+				{
+					c.IsChecked = !c.IsChecked;
+					return true;
+				}
 				if (e is Switch sw)
-					return sw.IsToggled = !sw.IsToggled || true;
+				{
+					sw.IsToggled = !sw.IsToggled;
+					return true;
+				}
 				var taps = ((e as View)?.GestureRecognizers ?? (e as GestureElement)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().ToList();
 				if (taps?.Count > 0)
 				{

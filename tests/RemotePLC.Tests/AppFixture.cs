@@ -35,9 +35,14 @@ public sealed class AppFixture
 
     public static Page Shown => AppHost.CurrentPage;
 
-    // Back to the start menu, with nothing left open and no one logged in.
+    // Back to the start menu, with nothing left open and no one logged in; an open connection
+    // dialog is answered as the user must, or its ping loop would go on waiting for the answer.
     public static void Home()
     {
+        if (ClickPLC.SelectedPLC?.bIsReconnectDlgOpen == true && AppHost.Dump().Contains("LOGOUT"))
+        {
+            AppHost.Tap("LOGOUT");
+        }
         AppHost.Run(async () =>
         {
             var navigation = Shell.Current.Navigation;

@@ -13,22 +13,9 @@ namespace RemotePLC.Tests;
 [Collection("App")]
 public class MonitorDataViewTests
 {
-    // Earlier sessions can leave a ping loop behind: one waiting for the answer to its
-    // connection-lost dialog (it keeps setting APPSTATE to Disconnected), answered here with
-    // Logout, and one that watches ClickPLC.SelectedPLC for a second after its session ends.
-    static void LogInAfresh(string account = "admin", string password = "admin123")
-    {
-        FENVOTIXComm.FENVOTIXComm.nDisconnectDlgSelValue = 1;
-        Thread.Sleep(300);
-        FENVOTIXComm.FENVOTIXComm.nDisconnectDlgSelValue = -1;
-        Home();
-        Thread.Sleep(1500);
-        LogIn(account, password);
-    }
-
     static DataView_ViewVM OpenList(string list)
     {
-        LogInAfresh();
+        LogIn();
         Tap("TileDataView");
         WaitForPage("DataView_ListPage");
         Tap(list);
@@ -45,7 +32,7 @@ public class MonitorDataViewTests
     [Fact]
     public void MenuShowsTheProjectsCountsAndLogoutEndsTheSession()
     {
-        LogInAfresh();
+        LogIn();
         var vm = (MonitorVM)Shown.BindingContext;
         Assert.Equal("3 Items", vm.CountDataItems);
         Assert.Equal("1 Items", vm.CountQRItems);
@@ -64,7 +51,7 @@ public class MonitorDataViewTests
     [Fact]
     public void AnAccountWithOneListOpensItFromTheTileAndDisabledTilesRefuse()
     {
-        LogInAfresh("operator", "op2025");
+        LogIn("operator", "op2025");
         var vm = (MonitorVM)Shown.BindingContext;
         Assert.True(vm.IsVisibleDisableSysMonitor && vm.IsVisibleDisableCodeReader);
         Tap("TabPLC");
