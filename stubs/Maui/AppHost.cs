@@ -52,12 +52,13 @@ namespace Stubs.Host
 		// Runs async work started on the UI thread and waits for it.
 		public static void Run(Func<Task> work) => Ui.Run(work).GetAwaiter().GetResult();
 
-		// Waits until the UI thread has had nothing to do for quietMs.
+		// Waits until the UI thread has had nothing to do for quietMs; a page that polls keeps it
+		// busy, so it gives up after three seconds.
 		public static void Settle(int quietMs = 100)
 		{
 			if (Ui.IsCurrent)
 				return;
-			for (int quiet = 0; quiet < quietMs; quiet += 10)
+			for (int quiet = 0, waited = 0; quiet < quietMs && waited < 3000; quiet += 10, waited += 10)
 			{
 				Thread.Sleep(10);
 				if (Ui.Pending > 0)
