@@ -491,10 +491,9 @@ namespace RemotePLC.ViewModels.QRVM
                 // The torch is switched off while the popup is up and switched back on afterwards
                 // if the setting is on.
                 FlashOnNavigationFrom().Wait();
-                // The injected popup view model serves every write of this page; the scanned flag
-                // is cleared so a manual write after a scan is not taken for a scanned one.
-                QR_WriteValuePopupVM qR_WriteValueViewPopupVM = qr_writevalueviewpopupvm;
-                qR_WriteValueViewPopupVM.bIsScannedWrite = false;
+                // A new popup view model is built per write, so no field values carry over from a
+                // previous popup.
+                QR_WriteValuePopupVM qR_WriteValueViewPopupVM = new();
                 List<QRDataSQLite> allItems = await ClickPLC.SelectedPLC.DB.GetAllQRAsync();
                 // Match by QRName against the chosen list name; if no stored item has that name,
                 // no popup opens and the scanner stays hidden.
