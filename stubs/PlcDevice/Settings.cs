@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
+using RemotePLC.FENVOTIXComm;
 
 namespace PlcDevice
 {
@@ -124,22 +125,12 @@ namespace PlcDevice
 	}
 
 	/// <summary>
-	/// The app's memory names on the device's coil and register spaces, as the app maps them: a
-	/// coil, one register (INT or HEX), two registers low word first (INT2 or FLOAT), or two
+	/// The app's memory names on the device's coil and register spaces, by the app's own memory
+	/// map: a coil, one register (INT or HEX), two registers low word first (INT2 or FLOAT), or two
 	/// characters a register (TEXT: odd numbers in the low byte).
 	/// </summary>
 	public readonly record struct MemRef(bool Coil, int Address, char Kind, bool HighByte)
 	{
-		static readonly Dictionary<string, (bool Coil, int Base, char Kind, int First)> Table = new(StringComparer.OrdinalIgnoreCase)
-		{
-			{ "X", (true, 0x0000, 'B', 1) }, { "Y", (true, 0x2000, 'B', 1) }, { "C", (true, 0x4000, 'B', 1) },
-			{ "T", (true, 0xB000, 'B', 1) }, { "CT", (true, 0xC000, 'B', 1) }, { "SC", (true, 0xF000, 'B', 1) },
-			{ "DS", (false, 0x0000, 'I', 1) }, { "DD", (false, 0x4000, 'D', 1) }, { "DH", (false, 0x6000, 'H', 1) },
-			{ "DF", (false, 0x7000, 'F', 1) }, { "TXT", (false, 0x9000, 'T', 1) }, { "TD", (false, 0xB000, 'I', 1) },
-			{ "CTD", (false, 0xC000, 'D', 1) }, { "XD", (false, 0xE000, 'H', 0) }, { "YD", (false, 0xE200, 'H', 0) },
-			{ "SD", (false, 0xF000, 'I', 1) },
-		};
-
 		/// <summary>
 		/// A memory name (X001, DS1, TXT1...) or a Modbus address (coil:N, reg:N; N decimal or 0x hex).
 		/// </summary>
@@ -156,13 +147,16 @@ namespace PlcDevice
 				return a <= 0xFFFF;
 			}
 			var mem = Regex.Match(name, "^([A-Za-z]+)([0-9]+)$");
-			if (!mem.Success || !Table.TryGetValue(mem.Groups[1].Value, out var t))
+			var memory = FENVOTIXHelper.MemoryTable.Get(mem.Groups[1].Value);
+			if (!mem.Success || memory.isNull)
 			{
 				return false;
 			}
-			int index = int.Parse(mem.Groups[2].Value) - t.First;
-			int address = t.Kind == 'T' ? t.Base + index / 2 : t.Base + (t.Kind == 'D' || t.Kind == 'F' ? index * 2 : index);
-			m = new MemRef(t.Coil, address & 0xFFFF, t.Kind, t.Kind == 'T' && index % 2 == 1);
+			int number = int.Parse(mem.Groups[2].Value);
+			int index = number - memory.First;
+			// B, I, D, F, H, T by the display type; no memory holds HEX2.
+			char kind = "BIDFHDT"[(int)memory.dispType];
+			m = new MemRef(memory.memCategory == FENVOTIXHelper.MemCategory.BIT, FENVOTIXHelper.GetModbusAddress(memory, number) & 0xFFFF, kind, memory.isText && index % 2 == 1);
 			return index >= 0;
 		}
 	}
