@@ -9,12 +9,16 @@ namespace RemotePLC.FENVOTIXComm
 	/// </summary>
 	public class BleFENVOTIX : FENVOTIXComm
 	{
+		// Keeps one request and its reply together when several callers share the characteristic.
+		private readonly SemaphoreSlim m_OneRequest = new(1, 1);
+
 		public BleFENVOTIX(bool isEncFENVOTIX = true) : base(isEncFENVOTIX)
 		{
 		}
 
 		protected override async Task<Packet> SendAndRecv(Packet toSend, uint bytesToRecv)
 		{
+			await m_OneRequest.WaitAsync();
 			try
 			{
 				var adapter = ClickPLC.SelectedPLC.objBLESPPAdapter;
@@ -37,6 +41,10 @@ namespace RemotePLC.FENVOTIXComm
 			catch (Exception ex)
 			{
 				ErrorLogging.LogError("BleFENVOTIX::SendAndRecv failed. " + ex.Message, "");
+			}
+			finally
+			{
+				m_OneRequest.Release();
 			}
 			return null;
 		}

@@ -103,7 +103,7 @@ public class LogInTests
     }
 
     [Fact]
-    public void BluetoothLogInReachesMonitor()
+    public void BluetoothLogInReachesMonitorAndEachRequestGetsItsOwnReply()
     {
         Home();
         Tap("Bluetooth");
@@ -116,6 +116,14 @@ public class LogInTests
         Press("Log in");
         WaitForPage("Monitor", 20000);
         Assert.Equal(2, ClickPLC.SelectedPLC.clickID);
+        // Requests sent at once over the one characteristic each get their own reply.
+        Assert.True(AppHost.WaitFor(() => ClickPLC.APPSTATE == ClickPLC.AppState.Connected, 10000));
+        Plc.Set("DS1", "111");
+        Plc.Set("DF10", "2.5");
+        for (int i = 0; i < 10; i++)
+        {
+            Assert.Equal(new[] { "111", "2.5" }, Task.WhenAll(ClickPLC.SelectedPLC.Read("DS", 1, 1), ClickPLC.SelectedPLC.Read("DF", 10, 1)).Result);
+        }
         Assert.Contains("=" + Plc.Settings.Name + "@", Preferences.Get("BLEPairedMACs", ""));
         Home();
         Tap("Bluetooth");
