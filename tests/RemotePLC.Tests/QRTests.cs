@@ -30,7 +30,8 @@ public class QRTests
         return (QR_MainVM)Shown.BindingContext;
     }
 
-    static CameraBarcodeReaderView Camera => AppHost.Run(() => Shown.FindByName<CameraBarcodeReaderView>("CameraView"));
+    // The camera view shown on the page, as the host's camera command finds it.
+    static CameraBarcodeReaderView Camera => AppHost.Shown.OfType<CameraBarcodeReaderView>().First();
 
     // Holds a QR code of the text in front of the camera.
     static void Scan(string text)

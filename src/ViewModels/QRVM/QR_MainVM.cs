@@ -36,7 +36,7 @@ namespace RemotePLC.ViewModels.QRVM
         private string _pageTitle;
         private string _dataWriteDest;
         private Color _dataWriteDestColor;
-        private bool _isVisibleScanner;
+        private bool _isVisibleScanner = true;
         private bool _isVisibleStkAllIcons;
         private bool _isVisibleIPadIcons;
         private QR_WriteValuePopupVM qr_writevalueviewpopupvm;
