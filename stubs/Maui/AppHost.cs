@@ -182,6 +182,11 @@ namespace Stubs.Host
 					sw.IsToggled = !sw.IsToggled;
 					return true;
 				}
+				if (e is RadioButton r)
+				{
+					r.IsChecked = true;
+					return true;
+				}
 				var taps = ((e as View)?.GestureRecognizers ?? (e as GestureElement)?.GestureRecognizers)?.OfType<TapGestureRecognizer>().ToList();
 				if (taps?.Count > 0)
 				{
@@ -264,7 +269,7 @@ namespace Stubs.Host
 					var template = list.ItemTemplate is DataTemplateSelector s ? s.SelectTemplate(item, list) : list.ItemTemplate;
 					made[item] = row = template?.CreateContent() as View ?? new Label { Text = item.ToString() };
 					row.BindingContext = item;
-					row.Parent = list;
+					list.AddLogicalChild(row);
 				}
 				yield return row;
 			}
@@ -303,6 +308,7 @@ namespace Stubs.Host
 					InputView i => $"{name ?? "entry"}: \"{(i is Entry { IsPassword: true } ? new string('*', i.Text?.Length ?? 0) : i.Text)}\" ({i.Placeholder})",
 					CheckBox c => $"[{(c.IsChecked ? "x" : " ")}] {name}",
 					Switch s => $"[{(s.IsToggled ? "on" : "off")}] {name}",
+					RadioButton r => $"({(r.IsChecked ? "x" : " ")}) {r.Content ?? name}",
 					ItemsView l => $"list {name}:",
 					ActivityIndicator { IsRunning: true } => "(busy)",
 					View v when name != null && (v.GestureRecognizers.Count > 0 || v is ImageButton) => $"[{name}]",
