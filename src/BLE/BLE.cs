@@ -173,7 +173,7 @@ namespace BLE
 		}
 		/// <summary>
 		/// Returns false for a null device; notifications are stopped only while the device still
-		/// reports Connected.
+		/// reports Connected and a characteristic was found.
 		/// </summary>
 		public async Task<bool> DisconnectAsync(Plugin.BLE.Abstractions.Contracts.IDevice device)
 		{
@@ -181,7 +181,7 @@ namespace BLE
 			{
 				if (device == null) { return false; }
 
-				if (device.State == Plugin.BLE.Abstractions.DeviceState.Connected)
+				if (device.State == Plugin.BLE.Abstractions.DeviceState.Connected && Characteristic != null)
 				{
 					await Characteristic.StopUpdatesAsync();
 				}

@@ -97,8 +97,8 @@ namespace RemotePLC.FENVOTIXComm
 			return true;
 		}
 		/// <summary>
-		/// Appends datagrams into pData until the expected count is reached, then lets
-		/// ProcessRecvdData accept the data or restart from an empty buffer.
+		/// Appends datagrams from the controller's address into pData until the expected count is
+		/// reached, then lets ProcessRecvdData accept the data or restart from an empty buffer.
 		/// </summary>
 		private bool GetReadData(byte[] pData, ref uint pLength)
 		{
@@ -116,6 +116,8 @@ namespace RemotePLC.FENVOTIXComm
                     byte[] arrReceived = m_UdpClient.Receive(ref ep);
                     if (arrReceived == null || arrReceived.Length == 0)
                         return false;
+                    if (!ep.Address.Equals(m_epForSend.Address))
+                        continue;
 
                     // Throws once the datagrams add up to more than pData holds; the catch turns
                     // that into a false return.

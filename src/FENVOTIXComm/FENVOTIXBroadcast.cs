@@ -89,6 +89,7 @@ namespace RemotePLC.FENVOTIXComm
             }
             catch (Exception ex)
             {
+                CloseSocket();
                 ErrorLogging.LogError("FENVOTIXBroadcast::SendBrowseCommand failed. " + ex.Message, "");
             }
         }
@@ -155,6 +156,7 @@ namespace RemotePLC.FENVOTIXComm
             }
             catch (Exception ex)
             {
+                CloseSocket();
                 ErrorLogging.LogError("FENVOTIXBroadcast::SendBlinkCommand failed. " + ex.Message, "");
             }
         }
@@ -199,6 +201,9 @@ namespace RemotePLC.FENVOTIXComm
                 {
                     Client.Close();
                 }
+                // Listening has stopped, so the multicast lock the browse took goes too.
+                multicastLock?.Release();
+                multicastLock = null;
             }
             catch (Exception ex)
             {

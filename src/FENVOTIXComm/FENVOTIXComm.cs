@@ -1280,7 +1280,7 @@ namespace RemotePLC.FENVOTIXComm
                         float[] f = new float[length];
                         for (int i = 0; i < length; i++)
                         {
-                            f[i] = (data[i * 4]) | (data[i * 4 + 1] << 8) | (data[i * 4 + 2] << 16) | (data[i * 4 + 3] << 24);
+                            f[i] = BitConverter.Int32BitsToSingle((data[i * 4]) | (data[i * 4 + 1] << 8) | (data[i * 4 + 2] << 16) | (data[i * 4 + 3] << 24));
                         }
                         return f;
                     case FENVOTIXHelper.DisplayType.HEX:
@@ -1338,6 +1338,8 @@ namespace RemotePLC.FENVOTIXComm
                 if (startAddress % 2 == 0)
                 {
                     var temp = await Read(memoryType, startAddress - 1, 1);
+                    if (temp == "ERR" || temp == "")
+                        return false;
                     startAddress -= 1;
                     length += 1;
                     value = temp + value;
@@ -1345,6 +1347,8 @@ namespace RemotePLC.FENVOTIXComm
                 if (length % 2 == 1)
                 {
                     sSuffix = await Read(memoryType, startAddress + length, 1);
+                    if (sSuffix == "ERR" || sSuffix == "")
+                        return false;
                     length += 1;
                 }
             }
@@ -2743,6 +2747,8 @@ namespace RemotePLC.FENVOTIXComm
                             if (response != null && response.IsValid)
                             {
                                 pRData = response.data;
+                                // The length received, which is 15 when no data came back.
+                                responseSize = response.length;
                                 bRet = true;
                                 break;
                             }
@@ -2847,7 +2853,7 @@ namespace RemotePLC.FENVOTIXComm
             }
             catch
             {
-
+                ret = -1;
             }
             if (ret == 0 && Constant.APPMODE == Constant.AppMode.ModeWiFi)
             {

@@ -25,6 +25,10 @@ public class DeviceTests
         var plc = ClickPLC.SelectedPLC;
         Assert.True(await plc.Write(memory, address, length, value));
         Assert.Equal(value, await plc.Read(memory, address, length));
+        if (memory == "DF")
+        {
+            Assert.Equal(3.25f, ((float[])await plc.Read2(memory, address, length))[0]);
+        }
         Assert.Equal(value, Plc.Get(memory + address, length).Replace("\"", ""));
     }
 }

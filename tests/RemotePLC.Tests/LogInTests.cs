@@ -43,6 +43,12 @@ public class LogInTests
             AppHost.Run(() => ((ClickPLC)((ViewModels.LogInVM.Browse_WiFi_VM)Shown.BindingContext).LoginInfoList[0]).CmdBlinkButton.Execute(null));
             WaitForToast(Resources.AppResource.MessageID_50, since);
             Assert.True(AppHost.WaitFor(() => File.ReadAllText(log).Contains("blink 1")), File.ReadAllText(log));
+            // A blink whose send fails leaves the port free for the next one.
+            Preferences.Set("BroadcastAddress", "::1");
+            AppHost.Run(() => ((ClickPLC)((ViewModels.LogInVM.Browse_WiFi_VM)Shown.BindingContext).LoginInfoList[0]).CmdBlinkButton.Execute(null));
+            Preferences.Set("BroadcastAddress", "10.77.0.255");
+            AppHost.Run(() => ((ClickPLC)((ViewModels.LogInVM.Browse_WiFi_VM)Shown.BindingContext).LoginInfoList[0]).CmdBlinkButton.Execute(null));
+            Assert.True(AppHost.WaitFor(() => File.ReadAllText(log).Contains("blink 2")), File.ReadAllText(log));
         }
         finally
         {
@@ -79,6 +85,29 @@ public class LogInTests
             Assert.True(File.Exists(Path.Combine(plc.DirectoryPath, file)), file);
         }
         Assert.Contains(plc.remotePLCSettingJson.AccountsInfo, a => a.AccountName.ToLower() == "admin");
+    }
+
+    [Fact]
+    public void AProjectWhoseLastChunkIsOneByteDownloads()
+    {
+        string json = Path.Combine(AppContext.BaseDirectory, "sample", "Remote PLC DataView.json");
+        string kept = File.ReadAllText(json);
+        var random = new Random(1);
+        try
+        {
+            // Whitespace after the JSON until the project file is 1 byte past a multiple of 200.
+            while (Plc.ChangeProject() != 0 && Plc.ProjectFileBytes.Length % 200 != 1)
+            {
+                File.AppendAllText(json, " \t\r\n"[random.Next(4)].ToString());
+            }
+            LogIn();
+            Assert.Equal(Plc.Checksum, AppSetting.CheckSum);
+        }
+        finally
+        {
+            File.WriteAllText(json, kept);
+            Plc.ChangeProject();
+        }
     }
 
     [Fact]
