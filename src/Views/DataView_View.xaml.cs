@@ -45,6 +45,8 @@ public partial class DataView_View : ContentPage
             DataViewListFrame.MaximumWidthRequest = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density * 0.5;
         }
 
+        // Removed first, so each layout pass leaves one handler and not one more.
+        DeviceDisplay.Current.MainDisplayInfoChanged -= Current_MainDisplayInfoChanged;
         DeviceDisplay.Current.MainDisplayInfoChanged += Current_MainDisplayInfoChanged;
     }
     private void Current_MainDisplayInfoChanged(object sender, DisplayInfoChangedEventArgs e)

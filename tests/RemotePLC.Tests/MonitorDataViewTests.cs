@@ -128,6 +128,11 @@ public class MonitorDataViewTests
         Tap("Motor_Run");
         Tap("BtnWrite");
         Assert.True(AppHost.WaitFor(() => Plc.Get("DH1") == "001F" && Plc.Get("Y001") == y1), Plc.Get("DH1"));
+        // A pasted value too long to check marks the row, but neither it nor the last one is sent.
+        Plc.Set("DH1", "0005");
+        AppHost.Run(() => dh.EntryNewValue = "10000000000000000");
+        Tap("BtnWrite");
+        Assert.False(AppHost.WaitFor(() => Plc.Get("DH1") != "0005", 1000), Plc.Get("DH1"));
 
         Tap("Alarm_Lamp");
         AppHost.Answers.Enqueue("No");

@@ -137,6 +137,13 @@ public class QRTests
         WaitForPage("QR_ScanResult");
         Assert.Contains("SN-1", AppHost.Dump());
         WaitForPage("QR_Main", 6000);
+        // Left early, the scan result does not go back a second time from the page shown then.
+        Scan("SN-2");
+        WaitForPage("QR_ScanResult");
+        Tap("Back");
+        WaitForPage("QR_Main");
+        Thread.Sleep(3500);
+        Assert.Equal("QR_Main", Shown.GetType().Name);
     }
 
     [Theory]

@@ -2471,14 +2471,18 @@ namespace RemotePLC.ViewModels.DataViewVM
 
                         if (pLCAddressCharacteristics._displaytype != FENVOTIXHelper.DisplayType.BIT)
                         {
-                            // A non-BIT row is written with its previous newValue unless it has a
-                            // non-empty, green entry.
+                            // A non-BIT row is written only with a non-empty, green entry;
+                            // otherwise it is skipped, so no earlier newValue is sent again.
                             if (pLCAddressCharacteristics.EntryNewValue != string.Empty && pLCAddressCharacteristics.ImgValidTick.ToString() == this.svgtickimageGreen.ToString())
                             {
                                 pLCAddressCharacteristics.newValue = pLCAddressCharacteristics.EntryNewValue;
                                 pLCAddressCharacteristics.PLCFrameBGColor = AppTheme == AppTheme.Light ? ColorCodes.SmokeColor : ColorCodes.DarkPLCFrameBgColor;
                                 pLCAddressCharacteristics.EntryNewValue = string.Empty;
                                 pLCAddressCharacteristics.ImgValidTick = this.svgtickimgyellow;
+                            }
+                            else
+                            {
+                                continue;
                             }
                         }
                         else

@@ -262,7 +262,7 @@ namespace RemotePLC.ViewModels.LogInVM
                 {
                     // With Bluetooth off nothing is scanned; the user only gets a toast and the
                     // lists stay empty.
-                    HelperFunc.ShowToast("\"Bluetooth is turned off!\\nPlease turn it on.\"");
+                    HelperFunc.ShowToast("Bluetooth is turned off!\nPlease turn it on.");
                 }
                 else if (state == BluetoothState.On)
                 {

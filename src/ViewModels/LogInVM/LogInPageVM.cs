@@ -173,9 +173,9 @@ namespace  RemotePLC.ViewModels.LogInVM
                 // starts at once and the user does not type anything.
                 if (bBiometricEnable)
                 {
-                    // The lookup here always uses the Wi-Fi MAC, even in BLE mode. DoLogin uses
-                    // BLEMACString in BLE mode, so the two keys can differ.
-                    LoginCredentials c1 = await HelperFunc.GetLoginInformation(ClickPLC.SelectedPLC.MAC);
+                    // Looked up under the same key DoLogin saves under: BLEMACString in BLE mode,
+                    // the Wi-Fi MAC otherwise.
+                    LoginCredentials c1 = await HelperFunc.GetLoginInformation(Constant.APPMODE == Constant.AppMode.ModeBLE ? ClickPLC.SelectedPLC.BLEMACString : ClickPLC.SelectedPLC.MAC);
                     if (c1 != null && !string.IsNullOrEmpty(c1.AccountName))
                     {
                         await DoLogin();
@@ -265,7 +265,7 @@ namespace  RemotePLC.ViewModels.LogInVM
 
                     // The account name is lower-cased, which makes it case-insensitive; the
                     // password is kept exactly as typed. If the account name is null on a first
-                    // login, ToLower throws, and the bare catch below swallows it.
+                    // login, ToLower throws, and the catch below logs it and restores the form.
                     loginCredentials = new LoginCredentials
                     {
                         AccountName = EntryAccountName.ToLower(),
@@ -341,9 +341,15 @@ namespace  RemotePLC.ViewModels.LogInVM
                     await OnPageJump("Monitor");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                ErrorLogging.LogError("LogInPageVM::DoLogin failed. " + ex.Message);
+                IsVisibleStackProgress = false;
+                Constant.bIsBackToBePerformed = true;
+                IsRefreshingIndicator = false;
+                IsVisibleLoginPage = true;
+                EntryAccountName = string.Empty;
+                EntryPassword = string.Empty;
             }
 
 

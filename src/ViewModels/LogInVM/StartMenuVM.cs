@@ -155,9 +155,10 @@ namespace  RemotePLC.ViewModels.LogInVM
                 // iOS skips the Wi-Fi check. Only Android needs an active Wi-Fi profile.
                 if (Connectivity.ConnectionProfiles.Contains(ConnectionProfile.WiFi) || Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS)
                 {
-                    await OnPageJump("Browse_WiFi");
-                    // Here APPMODE is set after the page jump, unlike the BLE path.
+                    // As on the BLE path, the mode is set before the jump, because the browse and
+                    // login pages read APPMODE.
                     Constant.APPMODE = Constant.AppMode.ModeWiFi;
+                    await OnPageJump("Browse_WiFi");
                 }
                 else
                 {

@@ -1285,6 +1285,7 @@ namespace RemotePLC.ViewModels.MonitorVM
                     else
                     {
                         ImgPLCBlackColor = true;
+                        ImgPLCWhiteColor = false;
                     }
 
                     ImgMonitorBlackColor = false;

@@ -216,15 +216,15 @@ namespace RemotePLC.ViewModels.QRVM
                 return new Command(OnNavigatedFrom);
             }
         }
-        public override void OnNavigatedFrom()
+        public override async void OnNavigatedFrom()
         {
             try
             {
                 base.OnNavigatedFrom();
-                // Blocks until the torch is off so the light does not stay on after leaving the
-                // page; FlashOnNavigationFrom catches its own errors, so Wait does not throw from
-                // it.
-                FlashOnNavigationFrom().Wait();
+                // Waits until the torch is off so the light does not stay on after leaving the
+                // page, without blocking the UI thread the torch call may resume on;
+                // FlashOnNavigationFrom catches its own errors, so the await does not throw.
+                await FlashOnNavigationFrom();
                 IsScanning = false;
 
             }
@@ -234,7 +234,7 @@ namespace RemotePLC.ViewModels.QRVM
             }
         }
 
-        public override void OnNavigatedTo()
+        public override async void OnNavigatedTo()
         {
             try
             {
@@ -242,14 +242,16 @@ namespace RemotePLC.ViewModels.QRVM
                 // Clears the flag that blocks list selection, so a return from the scan result
                 // page allows picking a list again.
                 bIsScanResultNavigate = false;
-                FlashOnNavigationTo().Wait();
+                await FlashOnNavigationTo();
                 IsScanning = true;
 
                 // A value passed by navigation overrides the destination and enables manual write,
-                // same as picking from the list.
+                // same as picking from the list. It is applied once, so a list picked later stays
+                // when the page is shown again.
                 if (TxtSelectedQRValue != null)
                 {
                     RecentltyQRFrameInIt(TxtSelectedQRValue);
+                    TxtSelectedQRValue = null;
                 }
 
             }
@@ -365,8 +367,9 @@ namespace RemotePLC.ViewModels.QRVM
                 bIsCmdListnameTapped = false;
                 IsScanning = true;
             }
-            // Runs on every path, including when the guard above skipped the body.
-            Constant.IsActionSheetVisible = false;
+            // Left set while a sheet from an earlier tap is still open.
+            if (!bIsCmdListnameTapped)
+                Constant.IsActionSheetVisible = false;
         }
         private void RecentltyQRFrameInIt(string result)
         {
@@ -490,13 +493,13 @@ namespace RemotePLC.ViewModels.QRVM
                 IsScanning = false;
                 // The torch is switched off while the popup is up and switched back on afterwards
                 // if the setting is on.
-                FlashOnNavigationFrom().Wait();
+                await FlashOnNavigationFrom();
                 // A new popup view model is built per write, so no field values carry over from a
                 // previous popup.
                 QR_WriteValuePopupVM qR_WriteValueViewPopupVM = new();
                 List<QRDataSQLite> allItems = await ClickPLC.SelectedPLC.DB.GetAllQRAsync();
                 // Match by QRName against the chosen list name; if no stored item has that name,
-                // no popup opens and the scanner stays hidden.
+                // no popup opens.
                 QRDataSQLite? itemToWrite = allItems.Find((x) => x.QRName == DataWriteDest);
                 if (itemToWrite != null)
                 {
@@ -529,18 +532,19 @@ namespace RemotePLC.ViewModels.QRVM
                     QR_WriteValuePopup popup = new(qR_WriteValueViewPopupVM);
                     await Application.Current.MainPage.ShowPopupAsync(popup);
 
-                    IsVisibleScanner = true;
-                    IsScanning = true;
                     bIsScanResultNavigate = false;
                     PageTitle = "Code Reader";
                 }
                 // Restores the torch whether or not an item was found.
-                FlashOnNavigationTo().Wait();
+                await FlashOnNavigationTo();
             }
             catch (Exception ex)
             {
                 ErrorLogging.LogError("QR_MainVM::QRWrite failed. " + ex.Message);
             }
+            // The scanner comes back whether or not the popup opened.
+            IsVisibleScanner = true;
+            IsScanning = true;
             // Always released after the popup closes or the write fails, so later writes are not
             // blocked.
             MyBaseViewModel.closeDialog();

@@ -65,7 +65,8 @@ namespace RemotePLC.ViewModels.QRVM
         }
         /// <summary>
         /// async void: the page shows the scanned text for 3 seconds and then navigates back on its
-        /// own; errors, including those from the delayed navigation, only get logged.
+        /// own, unless it is no longer shown; errors, including those from the delayed navigation,
+        /// only get logged.
         /// </summary>
         public override async void OnNavigatedTo()
         {
@@ -73,10 +74,10 @@ namespace RemotePLC.ViewModels.QRVM
             {
                 base.OnNavigatedTo();
                 TxtScanResult = TxtScanValue;
-                // If the user leaves earlier, DoGoBackAsync still runs after the delay from this
-                // call.
+                // If the user has left earlier, the page shown now is not this one and stays.
                 await Task.Delay(3000);
-                await DoGoBackAsync();
+                if (Shell.Current.CurrentPage?.BindingContext == this)
+                    await DoGoBackAsync();
             }
             catch (Exception ex)
             {

@@ -1,3 +1,4 @@
+using RemotePLC.Utilities;
 using RemotePLC.ViewModels.LogIn;
 using System.Text.RegularExpressions;
 
@@ -113,7 +114,7 @@ public partial class License : ContentPage
         }
         catch (Exception ex)
         {
-
+            ErrorLogging.LogError("License::ReadFileAsync failed. " + ex.Message);
         }
     }
 

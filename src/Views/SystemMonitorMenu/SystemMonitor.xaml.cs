@@ -42,6 +42,8 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
     readonly double LandscapeHeightDivisor = 1.6;
 
     bool bIsUserLoggedOut = true;
+    // Counts the loops started; a loop whose number is no longer the latest ends at its next check.
+    int nLEDLoop = 0;
     private bool bShowDummyAnalogData = false;
     SKBitmap[] bitmapSlot = new SKBitmap[4];
     SKBitmap[] bitmapIO = new SKBitmap[9];
@@ -154,14 +156,15 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
         }
     }
     /// <summary>
-    /// This polling loop runs for as long as bIsUserLoggedOut is true. It is started without await,
-    /// and any exception is logged and ends the loop.
+    /// This polling loop runs for as long as bIsUserLoggedOut is true and no later loop has been
+    /// started. It is started without await, and any exception is logged and ends the loop.
     /// </summary>
     async Task LEDValuesThread()
     {
+        int nLoop = ++nLEDLoop;
         try
         {
-            while (bIsUserLoggedOut)
+            while (bIsUserLoggedOut && nLoop == nLEDLoop)
             {
 
 
@@ -350,8 +353,9 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ErrorLogging.LogError("SystemMonitor::CanvasDrawRect failed. " + ex.Message, "");
         }
     }
 
