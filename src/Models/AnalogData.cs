@@ -22,9 +22,10 @@ namespace RemotePLC.Models
         public readonly Int32[] m_nAnalogInCnt = new Int32[11];
         public readonly Int32[] m_nAnalogOutCnt = new Int32[11];
         /// <summary>
-        /// Sixteen values per slot: inputs start at index 0 and outputs at index 8.
+        /// Twenty-four values per slot: inputs start at index 0 and outputs at index 8, so a
+        /// 16-channel output module ends at index 23.
         /// </summary>
-        public readonly UInt16[,] physicalValues = new UInt16[11, 16];
+        public readonly UInt16[,] physicalValues = new UInt16[11, 24];
 
         public AnalogData(List<ModuleData> lstModules)
         {
@@ -247,7 +248,7 @@ namespace RemotePLC.Models
                 catch
                 {
                     // Any read failure zeroes the whole slot.
-                    for (int k = 0; k < 16; k++)
+                    for (int k = 0; k < 24; k++)
                     {
                         physicalValues[nSlotNo, k] = 0;
                     }

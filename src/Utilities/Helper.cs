@@ -264,9 +264,9 @@ namespace RemotePLC.Utilities
             try
             {
                 ZipEntry theEntry = new ZipEntry(Path.GetFileNameWithoutExtension(zipFilePath));
-                FileStream streamReader = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
+                using FileStream streamReader = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
 
-                ZipInputStream zipInputStream = new ZipInputStream(streamReader);
+                using ZipInputStream zipInputStream = new ZipInputStream(streamReader);
 
                 theEntry = zipInputStream.GetNextEntry();
 
@@ -297,7 +297,7 @@ namespace RemotePLC.Utilities
 
                     if (theEntry.IsFile)
                     {
-                        FileStream fulloutPutStream = new FileStream(unzipFilePath, FileMode.Create, FileAccess.Write);
+                        using FileStream fulloutPutStream = new FileStream(unzipFilePath, FileMode.Create, FileAccess.Write);
                         int size;
                         byte[] data = new byte[4096];
                         do

@@ -101,6 +101,13 @@ public class SystemMonitorTests
             // Its 16-bit counts, read for the channels it has and not twice as many.
             var values = ClickPLC.SelectedPLC.analogData.physicalValues;
             Assert.True(AppHost.WaitFor(() => values[5, 0] == 4096 && values[5, 2] == 8191), $"{values[5, 0]} {values[5, 2]}");
+            // A 16-channel output module's values, which start at index 8.
+            (io3.Id, io3.Name) = (175, "C0-16DAH-1");
+            LogIn();
+            Open(vm => vm.CmdSysMonitorFrame, "SystemMonitor");
+            AppHost.Run(() => Named<RadioButton>("RadioPhysical").IsChecked = true);
+            values = ClickPLC.SelectedPLC.analogData.physicalValues;
+            Assert.True(AppHost.WaitFor(() => values[5, 8] == 4096 && values[5, 10] == 8191), $"{values[5, 8]} {values[5, 10]}");
         }
         finally
         {

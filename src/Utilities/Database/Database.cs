@@ -350,7 +350,7 @@ namespace RemotePLC.Utilities.Database
             }
         }
         /// <summary>
-        /// First drops the oldest row when the table has 10 or more rows, then removes earlier
+        /// First drops the account's oldest row when it has 10 or more rows, then removes earlier
         /// copies of the same module and item. Saving the entry again then moves it to the newest
         /// place instead of listing it twice.
         /// </summary>
@@ -358,12 +358,12 @@ namespace RemotePLC.Utilities.Database
         {
             try
             {
-                int recentlycount = await database.Table<Recently>().CountAsync();
+                string account = ClickPLC.SelectedPLC.AccountName ?? "";
+                int recentlycount = await database.Table<Recently>().Where(r => r.AccountName == account).CountAsync();
                 if (recentlycount >= RECENTLY_MAX_TBL_COUNT)
                 {
-                    // MIN(ID) is taken over every account, so nothing is deleted when the oldest
-                    // row belongs to another account.
-                    string deleteQuery = "DELETE FROM Recently WHERE ID = (SELECT MIN(ID) FROM Recently) AND AccountName = ?";
+                    // Both the count and MIN(ID) are taken over the current account's rows only.
+                    string deleteQuery = "DELETE FROM Recently WHERE ID = (SELECT MIN(ID) FROM Recently WHERE AccountName = ?)";
                     // A null account name is matched as an empty string, both here and in the
                     // delete queries below.
                     await database.ExecuteAsync(deleteQuery, ClickPLC.SelectedPLC.AccountName ?? "");

@@ -25,9 +25,8 @@ namespace RemotePLC.Utilities.SystemMonitorModules
         public class CPUTypeProperties
         {
             /// <summary>
-            /// This body runs before any object-initializer assignments. IO_PinNo is therefore
-            /// still null here, and every entry built with the initializers below ends up with
-            /// PinSet -1 unless it is assigned later.
+            /// This body runs before any object-initializer assignments, so IO_PinNo is still
+            /// null here and PinSet starts at -1; setting IO_PinNo then sets PinSet from it.
             /// </summary>
             public CPUTypeProperties()
             {
@@ -50,9 +49,10 @@ namespace RemotePLC.Utilities.SystemMonitorModules
             /// Label for the pin or signal. It is often empty and can repeat within one list, so it
             /// does not identify an entry on its own.
             /// </summary>
-            public string IO_PinNo { get; set; }
+            public string IO_PinNo { get => _IO_PinNo; set { _IO_PinNo = value; PinSet = value == "PWR" ? 1 : -1; } }
+            private string _IO_PinNo;
             /// <summary>
-            /// Set only in the constructor here, from IO_PinNo, and freely writable afterwards.
+            /// Set in the constructor and by IO_PinNo's setter, and freely writable afterwards.
             /// </summary>
             public int PinSet { get; set; }
         }

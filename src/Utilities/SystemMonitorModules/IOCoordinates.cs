@@ -25,7 +25,7 @@ namespace RemotePLC.Utilities.SystemMonitorModules
         {
             /// <summary>
             /// Object initializers assign IO_PinNo only after this body runs. It is null at this
-            /// check, so entries built below get PinSet -1, including those labelled "PWR".
+            /// check, so PinSet starts at -1; IO_PinNo's setter sets 1 for entries labelled "PWR".
             /// </summary>
             public IOTypeProperties()
             {
@@ -46,7 +46,8 @@ namespace RemotePLC.Utilities.SystemMonitorModules
             /// Only PWR entries carry a label here; pin entries are left empty and are told apart
             /// by their position in the list.
             /// </summary>
-            public string IO_PinNo { get; set; }
+            public string IO_PinNo { get => _IO_PinNo; set { _IO_PinNo = value; PinSet = value == "PWR" ? 1 : -1; } }
+            private string _IO_PinNo;
             public int PinSet { get; set; }
         }
 

@@ -29,7 +29,7 @@ namespace RemotePLC.Utilities.SystemMonitorModules
         {
             /// <summary>
             /// Initializers run after this constructor, so IO_PinNo is still null here and PinSet
-            /// always starts at -1, even for a "PWR" pin.
+            /// starts at -1; IO_PinNo's setter then sets 1 for a "PWR" pin.
             /// </summary>
             public SlotTypeProperties()
             {
@@ -38,7 +38,8 @@ namespace RemotePLC.Utilities.SystemMonitorModules
             }
             public Slot_TYPE _TYPE { get; set; }
             public Point Point { get; set; }
-            public string IO_PinNo { get; set; }
+            public string IO_PinNo { get => _IO_PinNo; set { _IO_PinNo = value; PinSet = value == "PWR" ? 1 : -1; } }
+            private string _IO_PinNo;
             public int PinSet { get; set; }
         }
 
