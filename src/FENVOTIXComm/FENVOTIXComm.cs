@@ -1375,7 +1375,7 @@ namespace RemotePLC.FENVOTIXComm
                     valueToWrite = BitConverter.GetBytes(UInt32.Parse(value, System.Globalization.NumberStyles.AllowHexSpecifier));
                     break;
                 case FENVOTIXHelper.DisplayType.FLOAT:
-                    valueToWrite = BitConverter.GetBytes(Single.Parse(value));
+                    valueToWrite = BitConverter.GetBytes(Single.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                     break;
                 case FENVOTIXHelper.DisplayType.TEXT:
                     valueToWrite = Encoding.ASCII.GetBytes(value);

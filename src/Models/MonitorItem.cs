@@ -449,7 +449,7 @@ namespace RemotePLC.Models
                 case FENVOTIXHelper.DisplayType.INT2:
                     return int.Parse(this.Min);
                 case FENVOTIXHelper.DisplayType.FLOAT:
-                    return float.Parse(this.Min);
+                    return float.Parse(this.Min, CultureInfo.InvariantCulture);
                 case FENVOTIXHelper.DisplayType.HEX:
                     // HEX limits are stored as hex digits with no prefix, so "FFFF" gives 65535.
                     return ushort.Parse(this.Min, NumberStyles.HexNumber);
@@ -474,7 +474,7 @@ namespace RemotePLC.Models
                 case FENVOTIXHelper.DisplayType.INT2:
                     return int.Parse(this.Max);
                 case FENVOTIXHelper.DisplayType.FLOAT:
-                    return float.Parse(this.Max);
+                    return float.Parse(this.Max, CultureInfo.InvariantCulture);
                 case FENVOTIXHelper.DisplayType.HEX:
                     return ushort.Parse(this.Max, NumberStyles.HexNumber);
                 case FENVOTIXHelper.DisplayType.HEX2:

@@ -136,13 +136,13 @@ namespace RemotePLC.PopupViewModels
 
             catch (Exception ex)
             {
-                // On an exception the running flag is never cleared, so later taps keep returning
-                // false.
+                // The running flag is cleared here too, so later taps are not refused.
                 ErrorLogging.LogError(@"CommPopupVM::OnLblLogoutTapped failed. " + ex.Message, "");
+                bIsCommandLogoutRunning = false;
                 return true;
             }
 
-            // Cleared only on the normal path, after the await and the message send.
+            // Cleared after the await and the message send.
             bIsCommandLogoutRunning = false;
             return true;
         }
@@ -173,6 +173,7 @@ namespace RemotePLC.PopupViewModels
             catch (Exception ex)
             {
                 ErrorLogging.LogError(@"CommPopupVM::OnLblLogoutTapped failed. " + ex.Message, "");
+                bIsCommandLogoutRunning = false;
                 return true;
             }
 
@@ -203,6 +204,7 @@ namespace RemotePLC.PopupViewModels
                 {
                    
                     IsVisibleCommErrorDialogAndroid = false;
+                    IsVisibleCommErrorDialogiOS = false;
                     IsVisibleLoadingIndicatorDialog = true;
                     IsRefreshingIndicator = true;
                     // Fixed three-second wait while the loading indicator is shown, before the
@@ -272,6 +274,14 @@ namespace RemotePLC.PopupViewModels
             catch (Exception ex)
             {
                 ErrorLogging.LogError(@"CommPopupVM::OnLblReconnectTapped failed. " + ex.Message, "");
+                // A failed reconnect brings the error dialog back, as a refused login does.
+                HelperFunc.ShowToast(AppResource.MessageID_32);
+                if (DeviceInfo.Current.Platform == DevicePlatform.iOS)
+                    IsVisibleCommErrorDialogiOS = true;
+                else
+                    IsVisibleCommErrorDialogAndroid = true;
+                IsVisibleLoadingIndicatorDialog = false;
+                IsRefreshingIndicator = false;
             }
         }
 

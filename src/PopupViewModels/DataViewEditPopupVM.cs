@@ -279,9 +279,9 @@ namespace RemotePLC.PopupViewModels
                             // A trailing dot, as in "12.", skips the range check and leaves the
                             // tick unchanged until more digits are typed.
                             if (EntryNewValue[EntryNewValue.Length - 1] == '.') break;
-                            // Parsed with the current culture, so the decimal separator depends on
-                            // the device locale.
-                            if (float.TryParse(EntryNewValue, out float result))
+                            // Parsed with the invariant culture, as REGEX_FLOAT takes a dot as the
+                            // decimal separator whatever the device locale.
+                            if (float.TryParse(EntryNewValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float result))
                             {
                                 if (EntryNewValue != "-")
                                 {
@@ -449,6 +449,7 @@ namespace RemotePLC.PopupViewModels
                     }
                 }
                 MonitorItem monitorItem = selectedItem;
+                string oldValue = monitorItem.Value;
                 if (monitorItem._displaytype == DisplayType.BIT)
                 {
                     // For BIT items the switch state becomes the value "ON" or "OFF". The colour
@@ -474,8 +475,8 @@ namespace RemotePLC.PopupViewModels
                         bIsCommandOkRunning = false;
                         return false;
                     }
-                    // This changes the shared selectedItem before any write, so a failed write
-                    // still leaves the new value on the item.
+                    // This changes the shared selectedItem before any write; a failed write puts
+                    // the old value back below.
                     monitorItem.Value = EntryNewValue;
                 }
                 monitorItem.newValue = monitorItem.Value;
@@ -487,6 +488,7 @@ namespace RemotePLC.PopupViewModels
                 {
                     if (!await ClickPLC.SelectedPLC.Write(monitorItem))
                     {
+                        monitorItem.Value = oldValue;
                         HelperFunc.ShowToast(AppResource.MessageID_68);
                         bIsCommandOkRunning = false;
                         return false;

@@ -274,7 +274,7 @@ namespace RemotePLC.PopupViewModels
 
                 // History stores the value as sent, including the termination character when used,
                 // with the date formatted as MM/dd/yyyy.
-                QRHistorySQLite db = new QRHistorySQLite { ScanValue = _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue, DataWrite = ListName, ScanDate = DateTime.Now.ToString("MM/dd/yyyy"), IsChecked = false, AccountName = ClickPLC.SelectedPLC.AccountName };
+                QRHistorySQLite db = new QRHistorySQLite { ScanValue = _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue, DataWrite = ListName, ScanDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), IsChecked = false, AccountName = ClickPLC.SelectedPLC.AccountName };
                 await ClickPLC.SelectedPLC.DB.SaveQRHistoryAsync(db);
             }
             catch (Exception ex)

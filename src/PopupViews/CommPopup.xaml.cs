@@ -28,6 +28,8 @@ public partial class CommPopup : CommunityToolkit.Maui.Views.Popup, IRecipient<M
         // The handler only resizes sections when the new orientation is portrait; landscape keeps
         // the last width.
         DeviceDisplay.Current.MainDisplayInfoChanged += Current_MainDisplayInfoChanged;
+        // A closed popup lets go of the display's event and the messages, or they keep it alive.
+        Unloaded += (s, e) => { DeviceDisplay.Current.MainDisplayInfoChanged -= Current_MainDisplayInfoChanged; WeakReferenceMessenger.Default.Unregister<MyMessage>(this); };
         stkwidth.WidthRequest = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density * .9;
 
         // Registers for "CloseReconnectDialogForcefully" so other code can close this popup.
@@ -40,6 +42,7 @@ public partial class CommPopup : CommunityToolkit.Maui.Views.Popup, IRecipient<M
         {
             stackCommAndroid.WidthRequest = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density * .9;
             StackIndicatorMode.WidthRequest = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density * .9;
+            StackLoggingOut.WidthRequest = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density * .9;
         }
     }
 
@@ -89,14 +92,14 @@ public partial class CommPopup : CommunityToolkit.Maui.Views.Popup, IRecipient<M
         }
     }
 
-    public void Receive(MyMessage message)
+    public async void Receive(MyMessage message)
     {
         try
         {
             if (message.Value == "CloseReconnectDialogForcefully")
             {
-                // Not awaited, so the flag below is cleared before the close completes.
-                this.CloseAsync();
+                // Awaited, so the flag below is cleared only once the popup has closed.
+                await this.CloseAsync();
                 if (ClickPLC.SelectedPLC != null)
                 {
                     ClickPLC.SelectedPLC.bIsReconnectDlgOpen = false;

@@ -21,8 +21,9 @@ public partial class DataViewEditPopup : Popup
         InitializeComponent();
         this.BindingContext = popupViewModel;
 
-        // This handler is attached here and is never removed in this class.
+        // This handler is attached here and removed when the popup closes, or the display keeps it.
         DeviceDisplay.Current.MainDisplayInfoChanged += Current_MainDisplayInfoChanged;
+        Unloaded += (s, e) => DeviceDisplay.Current.MainDisplayInfoChanged -= Current_MainDisplayInfoChanged;
         // MainDisplayInfo.Width is in physical pixels, so dividing by Density gives
         // device-independent units for WidthRequest. For example, 1080 px at density 2.75 is about
         // 393 units, and 90% of that is about 354.

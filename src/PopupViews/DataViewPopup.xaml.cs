@@ -17,6 +17,8 @@ public partial class DataViewPopup : Popup, IRecipient<MyMessage>
 		InitializeComponent();
 		BindingContext = popupViewModel;
         DeviceDisplay.Current.MainDisplayInfoChanged += Current_MainDisplayInfoChanged;
+        // A closed popup lets go of the display's event and the messages, or they keep it alive.
+        Unloaded += (s, e) => { DeviceDisplay.Current.MainDisplayInfoChanged -= Current_MainDisplayInfoChanged; WeakReferenceMessenger.Default.Unregister<MyMessage>(this); };
         if (DeviceDisplay.Current.MainDisplayInfo.Orientation == DisplayOrientation.Landscape)
         {
             // MainDisplayInfo.Width is in pixels; dividing by Density gives device-independent
@@ -44,15 +46,14 @@ public partial class DataViewPopup : Popup, IRecipient<MyMessage>
         }
     }
     async void OnCloseButtonClicked(object sender, EventArgs e) => await CloseAsync();
-    public void Receive(MyMessage message)
+    public async void Receive(MyMessage message)
     {
         try
         {
             if (message.Value == "CloseReconnectDialogForcefully")
             {
-                // CloseAsync is not awaited, so the flag below is cleared before the close
-                // finishes.
-                CloseAsync();
+                // CloseAsync is awaited, so the flag below is cleared once the close finishes.
+                await CloseAsync();
                 if (ClickPLC.SelectedPLC != null)
                 {
                     ClickPLC.SelectedPLC.bIsReconnectDlgOpen = false;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using RemotePLC.FENVOTIXComm;
 using RemotePLC.Models;
 using RemotePLC.PopupViewModels;
@@ -143,26 +144,36 @@ public class MonitorDataViewTests
         WaitForPage("DataView_ListPage");
     }
 
+    // On a phone whose locale writes decimals with a comma; the popup's value is typed with a dot.
     [Fact]
     public void BulkEditWritesTheRowsEditedInThePopup()
     {
-        var vm = OpenList("Setpoints");
-        Tap("BtnBulkEdit");
-        int toasts = Toasts;
-        Tap("AI1_mA");
-        WaitForToast(AppResource.MessageID_3, toasts);
-        foreach (var (nickname, value) in new[] { ("Speed_SP", "432"), ("Temp_SP", "-12.5") })
+        var culture = AppHost.Run(() => CultureInfo.CurrentCulture);
+        AppHost.Run(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));
+        try
         {
-            Tap(nickname);
-            WaitForPage("PopupPage");
-            AppHost.Type("SystemKeyboardEntry", value);
-            Tap("OK");
-            WaitForPage("DataView_View");
+            var vm = OpenList("Setpoints");
+            Tap("BtnBulkEdit");
+            int toasts = Toasts;
+            Tap("AI1_mA");
+            WaitForToast(AppResource.MessageID_3, toasts);
+            foreach (var (nickname, value) in new[] { ("Speed_SP", "432"), ("Temp_SP", "-12.5") })
+            {
+                Tap(nickname);
+                WaitForPage("PopupPage");
+                AppHost.Type("SystemKeyboardEntry", value);
+                Tap("OK");
+                WaitForPage("DataView_View");
+            }
+            Tap("BtnBulkWrite");
+            Assert.True(AppHost.WaitFor(() => Plc.Get("DS1") == "432" && Plc.Get("DF10") == "-12.5"), Plc.Get("DF10"));
+            Assert.Equal(string.Format(AppResource.MessageID_70, 2, 2), vm.BulkWriteProgressString);
+            Assert.Equal("Remote PLC Monitor", vm.PageTitle);
         }
-        Tap("BtnBulkWrite");
-        Assert.True(AppHost.WaitFor(() => Plc.Get("DS1") == "432" && Plc.Get("DF10") == "-12.5"));
-        Assert.Equal(string.Format(AppResource.MessageID_70, 2, 2), vm.BulkWriteProgressString);
-        Assert.Equal("Remote PLC Monitor", vm.PageTitle);
+        finally
+        {
+            AppHost.Run(() => CultureInfo.CurrentCulture = culture);
+        }
     }
 
     // Typing in a row of edit mode: the tick is green in range, red out of it, and what the type's

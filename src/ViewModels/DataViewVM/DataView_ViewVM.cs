@@ -2287,7 +2287,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                                 }
                                 else
                                 {
-                                    if (float.TryParse(newValue, out float floatResult))
+                                    if (float.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatResult))
                                     {
                                         if (newValue != "-" && floatResult >= (float)item.GetMin() && floatResult <= (float)item.GetMax())
                                         {
