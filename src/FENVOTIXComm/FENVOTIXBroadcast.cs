@@ -23,7 +23,7 @@ namespace RemotePLC.FENVOTIXComm
         }
 
         public IPEndPoint endPoint;
-        public WifiManager.MulticastLock multicastLock;
+        private WifiManager.MulticastLock multicastLock;
         private BroadcastResponseParser _responseParser;
 
         public delegate void BroadcastResponseParser(byte[] received);

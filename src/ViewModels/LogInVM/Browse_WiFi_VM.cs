@@ -133,10 +133,11 @@ namespace RemotePLC.ViewModels.LogInVM
                 base.OnNavigatedFrom();
                 // Close the broadcast socket
                 fenvotixBroadcast?.CloseSocket();
-                // Release the multicast lock the browse took, when no longer needed
-                multicastLock = fenvotixBroadcast?.multicastLock;
+                // Release the multicast lock when no longer needed
                 if (multicastLock != null)
                 {
+                    // multicastLock is never set in this class, so this runs only if it is set
+                    // from elsewhere.
                     multicastLock?.Release();
                     multicastLock = null;
                 }
