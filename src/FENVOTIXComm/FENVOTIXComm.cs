@@ -501,26 +501,26 @@ namespace RemotePLC.FENVOTIXComm
         {
             try
             {
-                int num = nSize + 14;
-                byte[] array = new byte[num + 1];
-                Buffer.BlockCopy(pData, 0, array, 14, nSize);
-                array[10] = 0;
-                array[11] = m_RemotePlcId;
-                array[12] = m_FunctionCode;
-                array[13] = 0;
-                ushort num2 = Crc16Calculate2(array.Skip(10).ToArray(), Convert.ToUInt16(nSize + 4));
-                array[0] = 0x4A;
-                array[1] = 0x53;
-                array[2] = 0x52;
-                array[3] = 0x00;
-                array[4] = (byte)(nSeq & 0xFF);
-                array[5] = (byte)(nSeq / 256);
-                array[6] = (byte)(num2 & 0xFF);
-                array[7] = (byte)(num2 / 256);
-                array[8] = (byte)(nSize + 4 & 0xFF);
-                array[9] = (byte)((nSize + 4) / 256);
-                Array.Clear(pData, 0, num + 1);
-                Buffer.BlockCopy(array, 0, pData, 0, num);
+                int nFrameSize = nSize + 14;
+                byte[] frame = new byte[nFrameSize + 1];
+                Buffer.BlockCopy(pData, 0, frame, 14, nSize);
+                frame[10] = 0;
+                frame[11] = m_RemotePlcId;
+                frame[12] = m_FunctionCode;
+                frame[13] = 0;
+                ushort wCrc = Crc16Calculate2(frame.Skip(10).ToArray(), Convert.ToUInt16(nSize + 4));
+                frame[0] = 0x4A;
+                frame[1] = 0x53;
+                frame[2] = 0x52;
+                frame[3] = 0x00;
+                frame[4] = (byte)(nSeq & 0xFF);
+                frame[5] = (byte)(nSeq / 256);
+                frame[6] = (byte)(wCrc & 0xFF);
+                frame[7] = (byte)(wCrc / 256);
+                frame[8] = (byte)(nSize + 4 & 0xFF);
+                frame[9] = (byte)((nSize + 4) / 256);
+                Array.Clear(pData, 0, nFrameSize + 1);
+                Buffer.BlockCopy(frame, 0, pData, 0, nFrameSize);
             }
             catch (Exception ex)
             {
