@@ -828,16 +828,16 @@ namespace RemotePLC.FENVOTIXComm
                 char nSubFunc = (char)pData[2];
                 bool canEncryptedCommand = CanEncryptedCommand('M', nFunc, nSubFunc);
                 bool bCanEncrypt = CanEncrypted();
-                bool flag = m_isEnc && canEncryptedCommand && bCanEncrypt;
-                byte[] array = new byte[262];
-                Buffer.BlockCopy(pData, 0, array, 11, Convert.ToInt32(nLength));
+                bool bEncrypt = m_isEnc && canEncryptedCommand && bCanEncrypt;
+                byte[] frame = new byte[262];
+                Buffer.BlockCopy(pData, 0, frame, 11, Convert.ToInt32(nLength));
                 if (nSubFunc == '/')
                 {
-                    array[10] = 0x45;
+                    frame[10] = 0x45;
                 }
                 else
                 {
-                    array[10] = 0x4D;
+                    frame[10] = 0x4D;
                 }
 
                 nLength++;
@@ -849,24 +849,24 @@ namespace RemotePLC.FENVOTIXComm
                 {
                     m_nSeqNo++;
                 }
-                if (flag)
+                if (bEncrypt)
                 {
-                    array[11] = m_nSessionID;
-                    SetKOPR(array, Convert.ToInt32(nLength), Convert.ToUInt16(m_nSeqNo));
+                    frame[11] = m_nSessionID;
+                    SetKOPR(frame, Convert.ToInt32(nLength), Convert.ToUInt16(m_nSeqNo));
                 }
                 else
                 {
-                    SetFENVOTIX(array, Convert.ToInt32(nLength), Convert.ToUInt16(m_nSeqNo));
+                    SetFENVOTIX(frame, Convert.ToInt32(nLength), Convert.ToUInt16(m_nSeqNo));
                 }
 
                 nLength += 10;
-                if (flag)
+                if (bEncrypt)
                 {
-                    RSA.EncData(ref array, Convert.ToInt32(nLength), m_commonKey);
-                    SetJSR(array, (int)nLength, Convert.ToUInt16(m_nSeqNo));
+                    RSA.EncData(ref frame, Convert.ToInt32(nLength), m_commonKey);
+                    SetJSR(frame, (int)nLength, Convert.ToUInt16(m_nSeqNo));
                     nLength += 14;
                 }
-                pData = array;
+                pData = frame;
                 return true;
             }
             catch
@@ -885,7 +885,7 @@ namespace RemotePLC.FENVOTIXComm
             Array.Copy(packet, 0, data, 11, nLength);
             bool canEncryptedCommand = CanEncryptedCommand('M', (char)packet[1], (char)packet[2]);
             bool bCanEncrypt = CanEncrypted();
-            bool flag = m_isEnc && canEncryptedCommand && bCanEncrypt;
+            bool bEncrypt = m_isEnc && canEncryptedCommand && bCanEncrypt;
             if (packet[2] == '/')
             {
                 data[10] = 0x45;
@@ -904,7 +904,7 @@ namespace RemotePLC.FENVOTIXComm
             {
                 m_nSeqNo++;
             }
-            if (flag)
+            if (bEncrypt)
             {
                 data[11] = m_nSessionID;
                 SetKOPR(data, (int)nLength, Convert.ToUInt16(m_nSeqNo));
@@ -915,7 +915,7 @@ namespace RemotePLC.FENVOTIXComm
             }
 
             nLength += 10;
-            if (flag)
+            if (bEncrypt)
             {
                 RSA.EncData(ref data, (int)nLength, m_commonKey);
             }
@@ -983,11 +983,11 @@ namespace RemotePLC.FENVOTIXComm
                 byte[] pData = new byte[160];
                 Random random = new Random();
                 pData[26] = (byte)(pData[26] & 0xF0 | BitConverter.GetBytes(m_publicKeyE)[0]);
-                byte[] array = BitConverter.GetBytes(m_publicKeyN);
-                pData[100] = array[3];
-                pData[101] = array[2];
-                pData[102] = array[1];
-                pData[103] = array[0];
+                byte[] publicKeyNBytes = BitConverter.GetBytes(m_publicKeyN);
+                pData[100] = publicKeyNBytes[3];
+                pData[101] = publicKeyNBytes[2];
+                pData[102] = publicKeyNBytes[1];
+                pData[103] = publicKeyNBytes[0];
                 pData[10] = Convert.ToByte('E');
                 pData[11] = m_nSessionID;
                 pData[12] = 0x68;
