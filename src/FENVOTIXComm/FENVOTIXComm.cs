@@ -2374,7 +2374,7 @@ namespace RemotePLC.FENVOTIXComm
                 return 0;
             }
 
-            int iMoudleBit = 0;
+            int iModuleBits = 0;
             if (module.module.ID == ModuleID.IO_C0_04AD2DA_1 ||
                 module.module.ID == ModuleID.IO_C0_04AD2DA_2 ||
                 module.module.ID == ModuleID.CPUIO_C2_08D1_4VC ||
@@ -2392,16 +2392,16 @@ namespace RemotePLC.FENVOTIXComm
             {
                 if (bInput)
                 {
-                    iMoudleBit = SCC_GetBit(module.module.ID, false);
+                    iModuleBits = SCC_GetBit(module.module.ID, false);
                 }
                 else
                 {
-                    iMoudleBit = SCC_GetBit(module.module.ID, true);
+                    iModuleBits = SCC_GetBit(module.module.ID, true);
                 }
             }
             else
             {
-                iMoudleBit = SCC_GetBit(module.module.ID, true);
+                iModuleBits = SCC_GetBit(module.module.ID, true);
             }
 
             var configData = module.analogInfo.ConfigData[index];
@@ -2413,15 +2413,15 @@ namespace RemotePLC.FENVOTIXComm
             {
                 return 0;
             }
-            double analogRange = Math.Pow(2, iMoudleBit) - 1;
+            double analogRange = Math.Pow(2, iModuleBits) - 1;
 
             double scale = analogRange / (maxVal - minVal);
 
-            ushort num0 = (ushort)dRegValue;
-            double num1 = 0;
-            double num2 = 5;
-            double num3 = 0;
-            double num = 0;
+            ushort nRegValue = (ushort)dRegValue;
+            double dPhysicalValue = 0;
+            double dSignalMax = 5;
+            double dSignalMin = 0;
+            double dCountsPerUnit = 0;
             if (module.module.ID == ModuleID.IO_C0_04RTD)
             {
                 if (configData.inputType == 0
@@ -2431,32 +2431,32 @@ namespace RemotePLC.FENVOTIXComm
                    || configData.inputType == 4
                    || configData.inputType == 5)
                 {
-                    if ((num0 & (1 << 15)) != 0)
+                    if ((nRegValue & (1 << 15)) != 0)
                     {
-                        num0 ^= 0xFFFF;
-                        num0 += 1;
-                        num1 = num0 * resolution;
-                        num1 *= (-1);
+                        nRegValue ^= 0xFFFF;
+                        nRegValue += 1;
+                        dPhysicalValue = nRegValue * resolution;
+                        dPhysicalValue *= (-1);
                     }
                     else
                     {
-                        num1 = num0 * resolution;
+                        dPhysicalValue = nRegValue * resolution;
                     }
                 }
                 else if (configData.inputType == 11
                          || configData.inputType == 12
                          || configData.inputType == 13)
                 {
-                    num1 = num0 * resolution;
+                    dPhysicalValue = nRegValue * resolution;
                 }
                 else if (configData.inputType == 14
                          || configData.inputType == 15)
                 {
-                    num1 = num0 * resolution;
+                    dPhysicalValue = nRegValue * resolution;
                 }
                 else
                 {
-                    num1 = 0;
+                    dPhysicalValue = 0;
                 }
             }
             else if (module.module.ID == ModuleID.IO_C0_04THM)
@@ -2479,17 +2479,17 @@ namespace RemotePLC.FENVOTIXComm
                                configData.inputType == (int)RTDType.TYPE0101 ||
                                configData.inputType == (int)RTDType.TYPE0111)
                         {
-                            if ((num0 & (1 << 15)) != 0)
+                            if ((nRegValue & (1 << 15)) != 0)
                             {
-                                num0 ^= 0xFFFF;
-                                num0 += 1;
+                                nRegValue ^= 0xFFFF;
+                                nRegValue += 1;
                                 bNeg = true;
                             }
                         }
-                        num1 = num0 * resolution;
+                        dPhysicalValue = nRegValue * resolution;
                         if (bNeg)
                         {
-                            num1 *= (-1);
+                            dPhysicalValue *= (-1);
                         }
                         break;
                     case (int)RTDType.TYPE1010:
@@ -2502,51 +2502,51 @@ namespace RemotePLC.FENVOTIXComm
                         {
                             if (configData.inputType == (int)RTDType.TYPE1011)
                             {
-                                num3 = -39.0625;
-                                num2 = 39.0625;
+                                dSignalMin = -39.0625;
+                                dSignalMax = 39.0625;
                             }
                             else if (configData.inputType == (int)RTDType.TYPE1100)
                             {
-                                num3 = -78.125;
-                                num2 = 78.125;
+                                dSignalMin = -78.125;
+                                dSignalMax = 78.125;
                             }
                             else if (configData.inputType == (int)RTDType.TYPE1110)
                             {
-                                num3 = -156.25;
-                                num2 = 156.25;
+                                dSignalMin = -156.25;
+                                dSignalMax = 156.25;
                             }
-                            if ((num0 & (1 << 15)) != 0)
+                            if ((nRegValue & (1 << 15)) != 0)
                             {
                                 bNeg = true;
-                                num0 ^= 0xFFFF;
-                                num0 += 1;
+                                nRegValue ^= 0xFFFF;
+                                nRegValue += 1;
                             }
                         }
                         if (configData.inputType == (int)RTDType.TYPE1010)
                         {
-                            num3 = 0;
-                            num2 = 39.0625;
+                            dSignalMin = 0;
+                            dSignalMax = 39.0625;
                         }
                         else if (configData.inputType == (int)RTDType.TYPE1101)
                         {
-                            num3 = 0;
-                            num2 = 156.25;
+                            dSignalMin = 0;
+                            dSignalMax = 156.25;
                         }
                         else if (configData.inputType == (int)RTDType.TYPE1111)
                         {
-                            num3 = 0;
-                            num2 = 1.25;
+                            dSignalMin = 0;
+                            dSignalMax = 1.25;
                         }
-                        num = analogRange / (num2 - num3);
-                        num1 = num0 / num;
+                        dCountsPerUnit = analogRange / (dSignalMax - dSignalMin);
+                        dPhysicalValue = nRegValue / dCountsPerUnit;
                         if (bNeg)
                         {
-                            num1 *= (-1);
+                            dPhysicalValue *= (-1);
                         }
                         break;
                     default:
-                        num3 = 0;
-                        num2 = 0;
+                        dSignalMin = 0;
+                        dSignalMax = 0;
                         break;
                 }
             }
@@ -2555,32 +2555,32 @@ namespace RemotePLC.FENVOTIXComm
                 switch (configData.unit)
                 {
                     case (int)AnalogChannelSettingDefines.UNIT_0_TO_20MA:
-                        num2 = 20;
-                        num3 = 0;
+                        dSignalMax = 20;
+                        dSignalMin = 0;
                         break;
                     case (int)AnalogChannelSettingDefines.UNIT_4_TO_20MA:
-                        num2 = 20;
-                        num3 = 4;
+                        dSignalMax = 20;
+                        dSignalMin = 4;
                         break;
                     case (int)AnalogChannelSettingDefines.UNIT_0_TO_5V:
-                        num2 = 5;
-                        num3 = 0;
+                        dSignalMax = 5;
+                        dSignalMin = 0;
                         break;
                     case (int)AnalogChannelSettingDefines.UNIT_0_TO_10V:
-                        num2 = 10;
-                        num3 = 0;
+                        dSignalMax = 10;
+                        dSignalMin = 0;
                         break;
                 }
-                num = analogRange / (num2 - num3);
-                num1 = num0 / num;
+                dCountsPerUnit = analogRange / (dSignalMax - dSignalMin);
+                dPhysicalValue = nRegValue / dCountsPerUnit;
             }
 
             if (configData.unit == (int)AnalogChannelSettingDefines.UNIT_4_TO_20MA)
             {
-                num1 += 4;
+                dPhysicalValue += 4;
             }
 
-            return num1;
+            return dPhysicalValue;
         }
 
         private int SCC_GetBit(ModuleID moduleID, bool blnOut)
