@@ -2333,9 +2333,9 @@ namespace RemotePLC.FENVOTIXComm
                 ushort[] data = new ushort[nCHCount];
                 for (int i = 0; i < nCHCount; i++)
                 {
-                    int temp0 = i * 2;
-                    int temp1 = temp0 + 1;
-                    data[i] = (ushort)((readData[temp0] << 8) | readData[temp1]);
+                    int nHighIndex = i * 2;
+                    int nLowIndex = nHighIndex + 1;
+                    data[i] = (ushort)((readData[nHighIndex] << 8) | readData[nLowIndex]);
                 }
                 return data;
             }
@@ -2356,9 +2356,9 @@ namespace RemotePLC.FENVOTIXComm
                 ushort[] data = new ushort[nCHCount];
                 for (int i = 0; i < nCHCount; i++)
                 {
-                    int temp0 = i * 2;
-                    int temp1 = temp0 + 1;
-                    data[i] = (ushort)((readData[temp0] << 8) | readData[temp1]);
+                    int nHighIndex = i * 2;
+                    int nLowIndex = nHighIndex + 1;
+                    data[i] = (ushort)((readData[nHighIndex] << 8) | readData[nLowIndex]);
                 }
                 return data;
             }
