@@ -147,12 +147,12 @@ namespace RemotePLC.FENVOTIXComm
                 {
                     return result;
                 }
-                (bool b, uint publicKeyN, uint publicKeyE, uint privateKey) = RSA.RSA_get_Key();
+                (bool bKeyMade, uint publicKeyN, uint publicKeyE, uint privateKey) = RSA.RSA_get_Key();
 
                 m_publicKeyN = publicKeyN;
                 m_publicKeyE = publicKeyE;
                 m_privateKey = privateKey;
-                if (!b)
+                if (!bKeyMade)
                 {
                     return ECommResults.StartSession_NG;
                 }
@@ -1660,10 +1660,10 @@ namespace RemotePLC.FENVOTIXComm
                 }
                 await Task.Delay(DelayBeforeRetry);
             }
-            var pg = Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.NavigationStack.Last();
+            var topPage = Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.NavigationStack.Last();
             if (pRData == null)
             {
-                if (pg.ToString().Contains("LogInPage"))
+                if (topPage.ToString().Contains("LogInPage"))
                 {
                     HelperFunc.ShowToast(AppResource.MessageID_47);
                 }
@@ -1679,13 +1679,13 @@ namespace RemotePLC.FENVOTIXComm
                     }
                     return (true, clickId);
                 case 0x01:
-                    if (pg.ToString().Contains("LogInPage"))
+                    if (topPage.ToString().Contains("LogInPage"))
                     {
                         HelperFunc.ShowToast(AppResource.MessageID_45);
                     }
                     return (false, clickId);
                 case 0x02:
-                    if (pg.ToString().Contains("LogInPage"))
+                    if (topPage.ToString().Contains("LogInPage"))
                     {
                         HelperFunc.ShowToast(AppResource.MessageID_46);
                     }
@@ -1694,7 +1694,7 @@ namespace RemotePLC.FENVOTIXComm
                     clickId = (UInt16)(pRData[15] << 8 | pRData[14]);
                     return (true, clickId);
                 default:
-                    if (pg.ToString().Contains("LogInPage"))
+                    if (topPage.ToString().Contains("LogInPage"))
                     {
                         HelperFunc.ShowToast(AppResource.MessageID_47);
                     }
@@ -2881,7 +2881,7 @@ namespace RemotePLC.FENVOTIXComm
                 bool bLoginAgain = true;
                 while (true)
                 {
-                    bool b = true;
+                    bool bPingOk = true;
                     if (ClickPLC.SelectedPLC == null || !ClickPLC.SelectedPLC.IsSessionActive || ClickPLC.SelectedPLC._ctsPingThread == null)
                     {
                         break;
@@ -2923,14 +2923,14 @@ namespace RemotePLC.FENVOTIXComm
                     Constant.dtLastSleepTime = Constant.dtLastResumeTime = DateTime.MinValue;
                     if (bLoginAgain)
                     {
-                        b = await ClickPLC.SelectedPLC.Login(NoRetries: true);
-                        bLoginAgain = !b;
+                        bPingOk = await ClickPLC.SelectedPLC.Login(NoRetries: true);
+                        bLoginAgain = !bPingOk;
                     }
-                    if (b)
+                    if (bPingOk)
                     {
-                        b = await ReadSystemStatus(true);
+                        bPingOk = await ReadSystemStatus(true);
                     }
-                    if (b && AppSetting.CheckSum != 0 && m_PrjFile4Checksum != AppSetting.CheckSum)
+                    if (bPingOk && AppSetting.CheckSum != 0 && m_PrjFile4Checksum != AppSetting.CheckSum)
                     {
                         if (DeviceInfo.Current.Platform == DevicePlatform.iOS)
                         {
@@ -2951,11 +2951,11 @@ namespace RemotePLC.FENVOTIXComm
                         }
                         break;
                     }
-                    else if (b && ClickPLC.APPSTATE == ClickPLC.AppState.Reconnecting)
+                    else if (bPingOk && ClickPLC.APPSTATE == ClickPLC.AppState.Reconnecting)
                     {
                         WeakReferenceMessenger.Default.Send(new MyMessage("CloseReconnectDialogForcefully"));
                     }
-                    if (!b && !Constant.IsActionSheetVisible)
+                    if (!bPingOk && !Constant.IsActionSheetVisible)
                     {
                         ClickPLC.APPSTATE = ClickPLC.AppState.PingFail;
                         nRetries--;
@@ -3085,7 +3085,7 @@ namespace RemotePLC.FENVOTIXComm
                             }
                         }
                     }
-                    else if (b == false)
+                    else if (bPingOk == false)
                     {
                         await Task.Delay(100);
                         continue;
