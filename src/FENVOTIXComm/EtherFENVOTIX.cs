@@ -106,7 +106,6 @@ namespace RemotePLC.FENVOTIXComm
 
             try
 			{
-                int nTempReadBytes = 0;
                 IPEndPoint ep = new IPEndPoint(IPAddress.Parse(m_ipAddress), m_nPLCPort);
                 uint nCurrReadBytes = 0;
                 int noOfReads=0;
@@ -129,8 +128,7 @@ namespace RemotePLC.FENVOTIXComm
                     // away.
                     if (pLength == uint.MaxValue || pLength <= nCurrReadBytes)
                     {
-                        nTempReadBytes = (int)nCurrReadBytes;
-                        if (0 == ProcessRecvdData(pData, nTempReadBytes, ref pLength))
+                        if (0 == ProcessRecvdData(pData, (int)nCurrReadBytes, ref pLength))
                             break;
                         else
                         {

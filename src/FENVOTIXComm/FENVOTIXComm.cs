@@ -1143,11 +1143,9 @@ namespace RemotePLC.FENVOTIXComm
                     case FENVOTIXHelper.DisplayType.INT:
                         return BitConverter.ToInt16(data, 0).ToString();
                     case FENVOTIXHelper.DisplayType.INT2:
-                        Int32 n = BitConverter.ToInt32(data, 0);
-                        return n.ToString();
+                        return BitConverter.ToInt32(data, 0).ToString();
                     case FENVOTIXHelper.DisplayType.FLOAT:
-                        float f = BitConverter.ToSingle(data, 0);
-                        return f.ToString("G7");
+                        return BitConverter.ToSingle(data, 0).ToString("G7");
                     case FENVOTIXHelper.DisplayType.HEX:
                         return BitConverter.ToUInt16(data, 0).ToString("X");
                     case FENVOTIXHelper.DisplayType.HEX2:
