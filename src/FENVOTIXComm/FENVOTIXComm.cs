@@ -1428,7 +1428,7 @@ namespace RemotePLC.FENVOTIXComm
                 setParam(
                     (byte)((nAddress >> 8) & 0xFF),
                     (byte)(nAddress & 0xFF),
-                    (byte)0,
+                    0,
                     (byte)((nNumOfBytes / 2) == 0 ? 1 : nNumOfBytes / 2),
                     (byte)(nNumOfBytes),
                     0, 0, 0, 0, 0);
@@ -1565,7 +1565,7 @@ namespace RemotePLC.FENVOTIXComm
             while (bytesToRead > 0)
             {
                 int nAddress = startAddress + (int)totalBytesRead;
-                uint nBytes = bytesToRead > 251 ? (uint)251 : bytesToRead;
+                uint nBytes = bytesToRead > 251 ? 251 : bytesToRead;
                 byte[] rdata = null;
                 uint lengthRead = UInt32.MaxValue;
                 try
