@@ -83,7 +83,7 @@ namespace RemotePLC.FENVOTIXComm
                     // The timer fires once no reply has come in for BroadcastRecvTimeout; each
                     // reply pushes it back, and when it fires the socket closes and listening
                     // stops.
-                    timer = new(StopRecieving, null, Constant.BroadcastRecvTimeout, Constant.BroadcastRecvTimeout);
+                    timer = new(StopReceiving, null, Constant.BroadcastRecvTimeout, Constant.BroadcastRecvTimeout);
                     Client.BeginReceive(OnBrowseResponse, null!);
                 }
             }
@@ -96,7 +96,7 @@ namespace RemotePLC.FENVOTIXComm
         /// <summary>
         /// Stops the browse by disposing the timer and closing the socket; errors here are ignored.
         /// </summary>
-        private void StopRecieving(object? state)
+        private void StopReceiving(object? state)
         {
             try
             {

@@ -2680,14 +2680,14 @@ namespace RemotePLC.FENVOTIXComm
                     ProjectSize += pRData[52] * 0x10000;
                     ProjectSize += pRData[53] * 0x100;
                     ProjectSize += pRData[54];
-                    UInt32 receivedChecknsum = BitConverter.ToUInt32(pRData, 47);
-                    if (currentChecksum != 0 && currentChecksum == receivedChecknsum)
+                    UInt32 receivedChecksum = BitConverter.ToUInt32(pRData, 47);
+                    if (currentChecksum != 0 && currentChecksum == receivedChecksum)
                     {
                         bUseExistingData = true;
                         return (0, currentChecksum, bUseExistingData);
                     }
 
-                    currentChecksum = receivedChecknsum;
+                    currentChecksum = receivedChecksum;
                 }
                 return (ProjectSize, currentChecksum, bUseExistingData);
             }
