@@ -38,7 +38,7 @@ namespace RemotePLC.FENVOTIXComm
         {
             get
             {
-                return Constant.APPMODE == Constant.AppMode.ModeWiFi ? 6 : 6;
+                return 6;
             }
         }
 
