@@ -10,11 +10,11 @@ namespace RemotePLC.FENVOTIXComm
         public byte[] data;
         public uint length;
 
-        public Packet(bool s, byte[] d = null!, uint l = 0)
+        public Packet(bool status, byte[] data = null!, uint length = 0)
         {
-            status = s;
-            data = d;
-            length = l;
+            this.status = status;
+            this.data = data;
+            this.length = length;
         }
         /// <summary>
         /// True only for a successful packet whose buffer holds at least length bytes.
