@@ -227,9 +227,9 @@ namespace RemotePLC.PopupViewModels
                                 else lValue = Convert.ToInt64(EntryNewValue);
                                 // The limits are narrowed to 16-bit to match a single-word
                                 // integer; INT2 uses 32-bit limits.
-                                short smin4 = (short)selectedItem.GetMin();
-                                short smax4 = (short)selectedItem.GetMax();
-                                if (lValue >= smin4 && lValue <= smax4)
+                                short shortMin = (short)selectedItem.GetMin();
+                                short shortMax = (short)selectedItem.GetMax();
+                                if (lValue >= shortMin && lValue <= shortMax)
                                 {
                                     if (ImgValidTick == svgtickimageRed)
                                         ImgValidTick = svgtickimageGreen;
@@ -251,9 +251,9 @@ namespace RemotePLC.PopupViewModels
                             EntryNewValue = CheckValueIsValid(e, Constant.REGEX_INT);
                             if (string.IsNullOrEmpty(EntryNewValue)) break;
                             else lValue = Convert.ToInt64(EntryNewValue);
-                            int dmin4 = (int)selectedItem.GetMin();
-                            int dmax4 = (int)selectedItem.GetMax();
-                            if (lValue >= dmin4 && lValue <= dmax4)
+                            int intMin = (int)selectedItem.GetMin();
+                            int intMax = (int)selectedItem.GetMax();
+                            if (lValue >= intMin && lValue <= intMax)
                             {
                                 if (ImgValidTick == svgtickimageRed)
                                     ImgValidTick = svgtickimageGreen;
@@ -314,9 +314,9 @@ namespace RemotePLC.PopupViewModels
                             // Hex input is parsed unsigned. For example "FFFF" gives 65535, which
                             // is checked against the 16-bit unsigned limits.
                             lValue = long.Parse(EntryNewValue, NumberStyles.HexNumber);
-                            ushort tmp = (ushort)selectedItem.GetMin();
-                            ushort umax1 = (ushort)selectedItem.GetMax();
-                            if (lValue >= tmp && lValue <= umax1)
+                            ushort ushortMin = (ushort)selectedItem.GetMin();
+                            ushort ushortMax = (ushort)selectedItem.GetMax();
+                            if (lValue >= ushortMin && lValue <= ushortMax)
                             {
                                 if (ImgValidTick == svgtickimageRed)
                                     ImgValidTick = svgtickimageGreen;
@@ -331,9 +331,9 @@ namespace RemotePLC.PopupViewModels
                             EntryNewValue = CheckValueIsValid(e, Constant.REGEX_HEX);
                             if (string.IsNullOrEmpty(EntryNewValue)) break;
                             lValue = long.Parse(EntryNewValue, NumberStyles.HexNumber);
-                            uint tmp1 = (uint)selectedItem.GetMin();
-                            uint umax3 = (uint)selectedItem.GetMax();
-                            if (lValue >= tmp1 && lValue <= umax3)
+                            uint uintMin = (uint)selectedItem.GetMin();
+                            uint uintMax = (uint)selectedItem.GetMax();
+                            if (lValue >= uintMin && lValue <= uintMax)
                             {
                                 if (ImgValidTick == svgtickimageRed)
                                     ImgValidTick = svgtickimageGreen;
@@ -505,11 +505,11 @@ namespace RemotePLC.PopupViewModels
             }
         }
 
-        private async Task DisplayAlert(string v)
+        private async Task DisplayAlert(string message)
         {
             try
             {
-                await Application.Current.MainPage.DisplayAlert(@"Alert", v, "OK");
+                await Application.Current.MainPage.DisplayAlert(@"Alert", message, "OK");
             }
             catch (Exception ex)
             {
