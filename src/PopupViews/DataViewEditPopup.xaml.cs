@@ -85,8 +85,8 @@ public partial class DataViewEditPopup : Popup
 
         if ((AndroidOrientation)Preferences.Get(AppConstants.PreferenceKeys.AppOrientation, (int)AndroidOrientation.Portrait) == AndroidOrientation.Portrait && EditorValueStore != null)
         {
-            // This overrides the 100 set in CreateValueEditor for the portrait editor.
-            SystemKeyboardEntry.MaxHeight = 150;
+            // This overrides the default height set in CreateValueEditor for the portrait editor.
+            SystemKeyboardEntry.MaxHeight = EditorMaxHeightOverride.IncreasedMaxHeight;
         }
     }
     /// <summary>
@@ -442,7 +442,7 @@ public partial class DataViewEditPopup : Popup
         editor.SetBinding(InputView.KeyboardProperty, "EntryKeyboard");
         editor.SetBinding(Editor.TextProperty, "EntryNewValue");
         editor.SetAppThemeColor(Editor.TextColorProperty, ResourceColor("BlackColor"), darkTextColor);
-        editor.MaxHeight = 100;
+        editor.MaxHeight = EditorMaxHeightOverride.DefaultMaxHeight;
         editor.SetAppThemeColor(VisualElement.BackgroundColorProperty, lightBackgroundColor, ResourceColor("ChildFrameBGColorDark"));
         // Visibility is bound independently of the enclosing grid, so the grid and the editor
         // can each hide it.
