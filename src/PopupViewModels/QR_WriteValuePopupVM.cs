@@ -230,7 +230,7 @@ namespace RemotePLC.PopupViewModels
             char lastChar = e.NewTextValue.Last();
             byte finalByte = bytes.Last();
 
-            if (finalByte == (byte)63 && lastChar != '?')
+            if (finalByte == 63 && lastChar != '?')
             {
                 return e.OldTextValue; // Disallow
             }
