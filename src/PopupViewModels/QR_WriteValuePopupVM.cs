@@ -250,17 +250,15 @@ namespace RemotePLC.PopupViewModels
         {
             try
             {
-                ClickPLC plc = ClickPLC.SelectedPLC;
                 //Send the write to the PLC.
                 // The returned flag gates the completion flag write; the scan history row below is
                 // saved whether or not the write succeeded.
-                bool didWrite = await plc.Write(itemToWrite.MemType, itemToWrite.Address, itemToWrite.Length, _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue);
+                bool didWrite = await ClickPLC.SelectedPLC.Write(itemToWrite.MemType, itemToWrite.Address, itemToWrite.Length, _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue);
                 if (didWrite)
                 {
-                    int completionFlagAdd = itemToWrite.CompletionFlagAddress;
                     // The completion flag is looked up by address in the local database; when none
                     // is stored a toast is shown and no flag is written.
-                    DataViewAddressSQLite address = await ClickPLC.SelectedPLC.DB.GetAddressAsync(completionFlagAdd);
+                    DataViewAddressSQLite address = await ClickPLC.SelectedPLC.DB.GetAddressAsync(itemToWrite.CompletionFlagAddress);
                     if (address == null)
                     {
                         HelperFunc.ShowToast(AppResource.MessageID_41);
