@@ -272,8 +272,8 @@ namespace RemotePLC.PopupViewModels
 
                 // History stores the value as sent, including the termination character when used,
                 // with the date formatted as MM/dd/yyyy.
-                QRHistorySQLite db = new QRHistorySQLite { ScanValue = _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue, DataWrite = ListName, ScanDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), IsChecked = false, AccountName = ClickPLC.SelectedPLC.AccountName };
-                await ClickPLC.SelectedPLC.DB.SaveQRHistoryAsync(db);
+                QRHistorySQLite historyEntry = new QRHistorySQLite { ScanValue = _BUseTerminationCode ? $"{EntryNewValue}{_TerminationCode}" : EntryNewValue, DataWrite = ListName, ScanDate = DateTime.Now.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), IsChecked = false, AccountName = ClickPLC.SelectedPLC.AccountName };
+                await ClickPLC.SelectedPLC.DB.SaveQRHistoryAsync(historyEntry);
             }
             catch (Exception ex)
             {
