@@ -46,7 +46,7 @@ namespace RemotePLC.ViewModels.QRVM
         /// Static, so flashlight state is shared by every instance of this view model; it mirrors
         /// AppSetting.QRLight.
         /// </summary>
-        private static bool bIsVisibleFlashOff = false;
+        private static bool bIsFlashOn = false;
         public bool IsEnableKeyboardBtn
         {
             get => _isEnableKeyboardBtn;
@@ -158,8 +158,8 @@ namespace RemotePLC.ViewModels.QRVM
             {
                 base.OnPageLoad(oSAppTheme);
                 bIsVibrationOn = AppSetting.QRVibration;
-                bIsVisibleVolumeOff = AppSetting.QRSound;
-                bIsVisibleFlashOff = AppSetting.QRLight;
+                bIsSoundOn = AppSetting.QRSound;
+                bIsFlashOn = AppSetting.QRLight;
                 // Icons chosen here reflect the saved settings at first load; later changes come
                 // only from the toggle handlers.
                 if (bOnce)
@@ -170,8 +170,8 @@ namespace RemotePLC.ViewModels.QRVM
                     else
                     { IsVisibleStkAllIcons = true; }
                     ImgSrcVibrationOn = bIsVibrationOn ? ImageSource.FromFile("vibration_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("vibrationoff.png");
-                    ImgSrcVolumeUp = bIsVisibleVolumeOff ? ImageSource.FromFile("volume_up_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("volume_off_fill0_wght400_grad0_opsz.png");
-                    ImgSrcFlashoff = bIsVisibleFlashOff ? ImageSource.FromFile("flash_on_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("flash_off_fill0_wght400_grad0_opsz.png");
+                    ImgSrcVolumeUp = bIsSoundOn ? ImageSource.FromFile("volume_up_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("volume_off_fill0_wght400_grad0_opsz.png");
+                    ImgSrcFlashoff = bIsFlashOn ? ImageSource.FromFile("flash_on_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("flash_off_fill0_wght400_grad0_opsz.png");
                     ImgSrcHistory = ImageSource.FromFile("history_fill0_wght400_grad0_opsz.png");
                     ImgSrcKeyboard = ImageSource.FromFile("keyboard_fill0_wght400_grad0_opsz.png");
                 }
@@ -268,7 +268,7 @@ namespace RemotePLC.ViewModels.QRVM
         {
             try
             {
-                if (bIsVisibleFlashOff)
+                if (bIsFlashOn)
                 {
                     // On Android the torch is driven through the bound TouchON property instead of
                     // the Flashlight API.
@@ -292,7 +292,7 @@ namespace RemotePLC.ViewModels.QRVM
         {
             try
             {
-                if (bIsVisibleFlashOff)
+                if (bIsFlashOn)
                 {
                     if (DeviceInfo.Current.Platform == DevicePlatform.Android)
                     {
@@ -330,18 +330,16 @@ namespace RemotePLC.ViewModels.QRVM
                     bIsCmdListnameTapped = true;
                     IsScanning = false;
                     Constant.IsActionSheetVisible = true;
-                    string[] items1 = null;
                     // Finds the selected PLC's account by lower-cased name and keeps only lists
                     // marked UseThisList; Find returns null if no account matches, and the catch
                     // below then resets the flags.
-                    List<QRCodeReaderItem> lst1 = ClickPLC.SelectedPLC.remotePLCSettingJson.AccountsInfo.Find((x) => x.AccountName.ToLower() == ClickPLC.SelectedPLC.AccountName).RemotePLCSettingItems.QRCodeReader.FindAll((x) => x.UseThisList);
-                    List<string> myArr = new List<string>();
-                    foreach (var item in lst1)
+                    List<QRCodeReaderItem> usedLists = ClickPLC.SelectedPLC.remotePLCSettingJson.AccountsInfo.Find((x) => x.AccountName.ToLower() == ClickPLC.SelectedPLC.AccountName).RemotePLCSettingItems.QRCodeReader.FindAll((x) => x.UseThisList);
+                    List<string> listNames = new List<string>();
+                    foreach (var item in usedLists)
                     {
-                        myArr.Add(item.ListName);
+                        listNames.Add(item.ListName);
                     }
-                    items1 = myArr.ToArray();
-                    var result = await Application.Current.MainPage.DisplayActionSheet("List Name", AppResource.MessageID_66, null, items1);
+                    var result = await Application.Current.MainPage.DisplayActionSheet("List Name", AppResource.MessageID_66, null, listNames.ToArray());
                     // A null result means the sheet was dismissed; the cancel text means Cancel
                     // was pressed. Neither changes the destination.
                     if (result != null)
@@ -410,7 +408,7 @@ namespace RemotePLC.ViewModels.QRVM
                 {
                     // Off platforms other than Android, the current saved state decides whether to
                     // turn the torch on or off.
-                    if (!bIsVisibleFlashOff)
+                    if (!bIsFlashOn)
                     {
                         await Flashlight.Default.TurnOnAsync();
                     }
@@ -421,10 +419,10 @@ namespace RemotePLC.ViewModels.QRVM
                 }
                 // The icon is picked from the state before the flip: off → show flash_on and vice
                 // versa.
-                ImgSrcFlashoff = bIsVisibleFlashOff ? ImageSource.FromFile("flash_off_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("flash_on_fill0_wght400_grad0_opsz.png");
+                ImgSrcFlashoff = bIsFlashOn ? ImageSource.FromFile("flash_off_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("flash_on_fill0_wght400_grad0_opsz.png");
                 // Flips the persisted setting and the shared flag together, so both always match
                 // after a tap.
-                AppSetting.QRLight = bIsVisibleFlashOff = !AppSetting.QRLight;
+                AppSetting.QRLight = bIsFlashOn = !AppSetting.QRLight;
             }
             catch (FeatureNotSupportedException)
             {
@@ -519,8 +517,7 @@ namespace RemotePLC.ViewModels.QRVM
                         // becomes "1234"; the non-empty check above keeps Substring in range.
                         if (qR_WriteValueViewPopupVM.EntryNewValue.Substring(qR_WriteValueViewPopupVM.EntryNewValue.Length - 1) == "\n")
                         {
-                            string temp = qR_WriteValueViewPopupVM.EntryNewValue.Substring(0, qR_WriteValueViewPopupVM.EntryNewValue.Length - 1);
-                            qR_WriteValueViewPopupVM.EntryNewValue = temp;
+                            qR_WriteValueViewPopupVM.EntryNewValue = qR_WriteValueViewPopupVM.EntryNewValue.Substring(0, qR_WriteValueViewPopupVM.EntryNewValue.Length - 1);
                         }
 
                         qR_WriteValueViewPopupVM.bIsScannedWrite = true;
@@ -654,9 +651,9 @@ namespace RemotePLC.ViewModels.QRVM
 
         #region VolumeCommand
         /// <summary>
-        /// Despite its name, true means sound is on: OnPageLoad shows the volume_up icon for true.
+        /// True means sound is on: OnPageLoad shows the volume_up icon for true.
         /// </summary>
-        private static bool bIsVisibleVolumeOff = false;
+        private static bool bIsSoundOn = false;
         public ICommand VolumeToggleCommand
         {
             get
@@ -669,8 +666,8 @@ namespace RemotePLC.ViewModels.QRVM
             try
             {
                 // Icon for the state after the flip: currently off → show volume_up.
-                ImgSrcVolumeUp = !bIsVisibleVolumeOff ? ImageSource.FromFile("volume_up_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("volume_off_fill0_wght400_grad0_opsz.png");
-                AppSetting.QRSound = bIsVisibleVolumeOff = !AppSetting.QRSound;
+                ImgSrcVolumeUp = !bIsSoundOn ? ImageSource.FromFile("volume_up_fill0_wght400_grad0_opsz.png") : ImageSource.FromFile("volume_off_fill0_wght400_grad0_opsz.png");
+                AppSetting.QRSound = bIsSoundOn = !AppSetting.QRSound;
             }
             catch (FeatureNotSupportedException)
             {
@@ -696,7 +693,7 @@ namespace RemotePLC.ViewModels.QRVM
         /// list chosen the first code's text goes to the write popup; without one it is shown on
         /// the scan result page.
         /// </summary>
-        public void BarcodesDetected(object sender)
+        public void BarcodesDetected(object args)
         {
             MainThread.BeginInvokeOnMainThread(async () =>
             {
@@ -704,7 +701,7 @@ namespace RemotePLC.ViewModels.QRVM
                 {
                     if (IsScanning)
                     {
-                        string value = ((BarcodeDetectionEventArgs)sender).Results[0].Value;
+                        string value = ((BarcodeDetectionEventArgs)args).Results[0].Value;
                         if (bIsVibrationOn)
                         {
                             _ = VibrateDevice();
