@@ -41,7 +41,7 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
     readonly double PortraitHeightDivisor = 1.6;
     readonly double LandscapeHeightDivisor = 1.6;
 
-    bool bIsUserLoggedOut = true;
+    bool bIsPolling = true;
     // Counts the loops started; a loop whose number is no longer the latest ends at its next check.
     int nLEDLoop = 0;
     private bool bShowDummyAnalogData = false;
@@ -124,7 +124,7 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
 
         // Clearing the flag makes the running loop leave at its next check, which is how polling
         // stops when the page is hidden.
-        bIsUserLoggedOut = false;
+        bIsPolling = false;
         WeakReferenceMessenger.Default.Unregister<MyMessage>(this);
 
         var viewModel = (SystemMonitorVM)BindingContext;
@@ -137,7 +137,7 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
 
         // The flag must be set before the loop starts, or the while condition would end it at
         // once.
-        bIsUserLoggedOut = true;
+        bIsPolling = true;
         LEDValuesThread();
         WeakReferenceMessenger.Default.Register<MyMessage>(this);
 
@@ -149,22 +149,22 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
     {
         // The polling loop is only restarted when it is not already running, so two loops never
         // poll at the same time.
-        if (message.Value == "StartReadDataFromPLC" && bIsUserLoggedOut == false)
+        if (message.Value == "StartReadDataFromPLC" && bIsPolling == false)
         {
-            bIsUserLoggedOut = true;
+            bIsPolling = true;
             LEDValuesThread();
         }
     }
     /// <summary>
-    /// This polling loop runs for as long as bIsUserLoggedOut is true and no later loop has been
+    /// This polling loop runs for as long as bIsPolling is true and no later loop has been
     /// started. It is started without await, and any exception is logged and ends the loop.
     /// </summary>
     async Task LEDValuesThread()
     {
-        int nLoop = ++nLEDLoop;
+        int loopNumber = ++nLEDLoop;
         try
         {
-            while (bIsUserLoggedOut && nLoop == nLEDLoop)
+            while (bIsPolling && loopNumber == nLEDLoop)
             {
 
 
@@ -172,7 +172,7 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
                 // "StartReadDataFromPLC" message is needed to start it again.
                 if (ClickPLC.APPSTATE != ClickPLC.AppState.Connected)
                 {
-                    bIsUserLoggedOut = false;
+                    bIsPolling = false;
                     return;
                 }
 
@@ -809,16 +809,16 @@ public partial class SystemMonitor : ContentPage, IRecipient<MyMessage>
             // Each channel takes two text rows. For example, a height of 300 and 3 channels gives
             // a margin of 12 and a box 72 high; rows are then laid out with a margin of 11.
             int margin = (totalHeight / 30) + 2;
-            int cm = Count * 2;
+            int rowCount = Count * 2;
             int allocatedWidthDifference = moduleData.module.IsCPU ? totalWidth : moduleData.module.IsSlot ? totalWidth * nStartIdx : 0;
 
             int valuesXStart = (int)(sKPointOffsetCoordinatesScaled.X + allocatedWidthDifference + 1);
             // Modules with inputs or outputs put the box near the bottom, ending at 98% of the
             // height; the others put it at 10% from the top.
-            int yStart = bTop ? (int)(totalHeight * 0.1) : (int)(totalHeight * 0.98 - (margin * cm));
+            int yStart = bTop ? (int)(totalHeight * 0.1) : (int)(totalHeight * 0.98 - (margin * rowCount));
 
             int width = totalWidth - 1;
-            int height = margin * cm;
+            int height = margin * rowCount;
 
             margin = margin - 1;
 
