@@ -525,17 +525,17 @@ namespace RemotePLC.ViewModels.ErrorHistoryVM
         /// Set while a refresh runs so repeated taps are ignored even before SetNavigating is
         /// checked.
         /// </summary>
-        bool bIsRefreshBtnEnable = false;
+        bool bIsRefreshing = false;
         private void RefreshBtnCmnd()
         {
             // The flag check comes first so a tap during refresh returns without touching the
             // navigation guard.
-            if (bIsRefreshBtnEnable) { return; }
+            if (bIsRefreshing) { return; }
             if(!SetNavigating(true)){ return; }
 
             try
             {
-                bIsRefreshBtnEnable = true;
+                bIsRefreshing = true;
 
                 // The refresh is started without awaiting; DoRefresh itself releases the
                 // navigation guard when done.
@@ -567,7 +567,7 @@ namespace RemotePLC.ViewModels.ErrorHistoryVM
                 IsVisibleStackProgress = false;
                 // Reset only on success; if an exception escapes before this line, the flag stays
                 // set and later refresh taps are ignored.
-                bIsRefreshBtnEnable = false;
+                bIsRefreshing = false;
 
             }
             catch (Exception ex)

@@ -191,7 +191,7 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
             set => SetProperty(ref _lblActivityIndicator, value);
         }
 
-        private bool bIsRefreshBtnEnable = false;
+        private bool bIsRefreshing = false;
 
 
         private readonly double MAX_PROJECT_SIZE = 8000;
@@ -218,12 +218,12 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
                         string MinScanTime = "";
                         string MaxScanTime = "";
 
-                        ushort[] c = (ushort[])await ClickPLC.SelectedPLC.Read2("SD", 10, 3);
-                        if (c != null && c.Length >= 3)
+                        ushort[] scanTimes = (ushort[])await ClickPLC.SelectedPLC.Read2("SD", 10, 3);
+                        if (scanTimes != null && scanTimes.Length >= 3)
                         {
-                            currentScanTime = c[0].ToString();
-                            MinScanTime = c[1].ToString();
-                            MaxScanTime = c[2].ToString();
+                            currentScanTime = scanTimes[0].ToString();
+                            MinScanTime = scanTimes[1].ToString();
+                            MaxScanTime = scanTimes[2].ToString();
                         }
 
                         projectInfo = new ProjectInfo()
@@ -337,7 +337,7 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
         {
             try
             {
-                if (bIsRefreshBtnEnable)
+                if (bIsRefreshing)
                 {
                     return;
                 }
@@ -347,7 +347,7 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
                     return;
                 }
 
-                bIsRefreshBtnEnable = true;
+                bIsRefreshing = true;
 
                 Task.Run(DoRefresh);
 
@@ -376,7 +376,7 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
 
             IsRefreshingIndicator = false;
             IsVisibleStackProgress = false;
-            bIsRefreshBtnEnable = false;
+            bIsRefreshing = false;
             SetNavigating(false);
         }
 
