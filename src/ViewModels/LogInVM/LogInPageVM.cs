@@ -364,7 +364,7 @@ namespace  RemotePLC.ViewModels.LogInVM
         {
             if (total != completed)
             {
-                LblProgressMessage = AppResource.MessageID_76 + ((float)completed * 100 / (float)total).ToString("0.00") + "%";
+                LblProgressMessage = AppResource.MessageID_76 + ((float)completed * 100 / total).ToString("0.00") + "%";
             }
             else
             {

@@ -269,8 +269,8 @@ namespace RemotePLC.ViewModels.ProjectInformationVM
                 LblMinimumScanTime = projectInfo.MinimumScanTime.ToString() + " ms";
                 LblMaximumScanTime = projectInfo.MaximumScanTime.ToString() + " ms";
 
-                ProjectSizeProgress = (double)projectInfo.ProjectSize / MAX_PROJECT_SIZE;
-                ProjectFileProgress = (double)projectInfo.ProjectFileSize / MAX_PROJECT_FILE_SIZE;
+                ProjectSizeProgress = projectInfo.ProjectSize / MAX_PROJECT_SIZE;
+                ProjectFileProgress = projectInfo.ProjectFileSize / MAX_PROJECT_FILE_SIZE;
 
                 if ((ProjectSizeProgress * 100) >= 80)
                 {
