@@ -57,12 +57,12 @@ namespace RemotePLC.ViewModels.LogInVM
             set => SetProperty(ref _isPullToRefreshEnabled, value);
         }
 
-        private bool _isRefreshingist = false;
+        private bool _isRefreshingList = false;
         private bool _isPullToRefreshEnabledinPairedDevice;
         public bool IsRefreshingList
         {
-            get => _isRefreshingist;
-            set => SetProperty(ref _isRefreshingist, value);
+            get => _isRefreshingList;
+            set => SetProperty(ref _isRefreshingList, value);
         }
 
         public bool IsPullToRefreshEnabledinPairedDevice
@@ -305,18 +305,18 @@ namespace RemotePLC.ViewModels.LogInVM
                     {
                         // Duplicates are found by device object, not MAC, so repeated
                         // advertisements of one device add a single row.
-                        var tempPairedDevice = LoginInfoListPaired.FirstOrDefault(x => x.BLEDevice == e.Device);
+                        var listedPairedDevice = LoginInfoListPaired.FirstOrDefault(x => x.BLEDevice == e.Device);
 
-                        if (tempPairedDevice == null)
+                        if (listedPairedDevice == null)
                         {
                             LoginInfoListPaired.Add(clickPLCObject);
                         }
                     }
                     else
                     {
-                        var tempDevice = LoginInfoListConnectable.FirstOrDefault(x => x.BLEDevice == e.Device);
+                        var listedDevice = LoginInfoListConnectable.FirstOrDefault(x => x.BLEDevice == e.Device);
 
-                        if (tempDevice == null)
+                        if (listedDevice == null)
                         {
                             LoginInfoListConnectable.Add(clickPLCObject);
                         }
@@ -342,16 +342,16 @@ namespace RemotePLC.ViewModels.LogInVM
 
                 foreach (var dev in bLE_Devices)
                 {
-                    var nmac = dev.Split('=');
+                    var macAndName = dev.Split('=');
                     // This is computed on every loop pass although it does not depend on the
                     // entry.
                     var OS_MAC = DeviceInfo.Current.Platform == DevicePlatform.Android ? mAC : HelperFunc.GetBLEMACiOS(mAC);
 
-                    if (nmac[0] == OS_MAC)
+                    if (macAndName[0] == OS_MAC)
                     {
                         // An entry without '=' throws here; the catch below then reports the
                         // device as not paired and checks no further entries.
-                        oldName = nmac[1];
+                        oldName = macAndName[1];
                         return true;
                     }
                 }
