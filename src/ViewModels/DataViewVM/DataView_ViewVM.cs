@@ -177,7 +177,7 @@ namespace RemotePLC.ViewModels.DataViewVM
                                         // ticks (1 second) have passed since item.LastUpdated.
                                         // Nothing here sets LastUpdated, so how often this block
                                         // runs depends on MonitorItem.
-                                        if (DateTime.Now.Ticks - item.LastUpdated > 10000000)
+                                        if (DateTime.Now.Ticks - item.LastUpdated > TimeSpan.TicksPerSecond)
                                         {
                                             if (string.IsNullOrEmpty(item.Value))
                                             {
@@ -1032,16 +1032,16 @@ namespace RemotePLC.ViewModels.DataViewVM
             }
         }
 
-        private void OnChangedEngineInsp(string tempchangedEngineInsp)
+        private void OnChangedEngineInsp(string engineName)
         {
             this.IsVisibleListChange = false;
-            this.UpdateEngineInitial(tempchangedEngineInsp);
+            this.UpdateEngineInitial(engineName);
         }
         /// <summary>
         /// The row is guarded by the shared dialog flag, so only one popup or action sheet is open
         /// at a time. Every path out of the try has to call closeDialog.
         /// </summary>
-        private async void OnPLCSelection(MonitorItem tempSelectedPLC)
+        private async void OnPLCSelection(MonitorItem tappedItem)
         {
             if (this.IsNavigating)
             {
@@ -1055,13 +1055,13 @@ namespace RemotePLC.ViewModels.DataViewVM
 
             try
             {
-                if (tempSelectedPLC.IsDummyGridVisible)
+                if (tappedItem.IsDummyGridVisible)
                 {
                     MyBaseViewModel.closeDialog();
                     return;
                 }
 
-                if (tempSelectedPLC.IsAddressReadOnly && (this.IsToggle || this.PageTitle != "Remote PLC Monitor"))
+                if (tappedItem.IsAddressReadOnly && (this.IsToggle || this.PageTitle != "Remote PLC Monitor"))
                 {
                     HelperFunc.ShowToast(AppResource.MessageID_3);
                     MyBaseViewModel.closeDialog();
@@ -1087,19 +1087,19 @@ namespace RemotePLC.ViewModels.DataViewVM
                 if (this.PageTitle != "Remote PLC Monitor")
                 {
                     var editvm = this.datavieweditpopupvm;
-                    bool isBit = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.BIT;
-                    editvm.selectedItem = tempSelectedPLC;
+                    bool isBit = tappedItem._displaytype == FENVOTIXHelper.DisplayType.BIT;
+                    editvm.selectedItem = tappedItem;
                     editvm.LblPlcEngineLogin = this.EngineInsp;
-                    editvm.EntryView2Address = tempSelectedPLC.MemoryAddress;
-                    editvm.EntryView2Nickname = tempSelectedPLC.NickName;
-                    editvm.EntryView2Comment = tempSelectedPLC.Comment;
-                    editvm.EntryView2Vlaue = tempSelectedPLC.Value;
+                    editvm.EntryView2Address = tappedItem.MemoryAddress;
+                    editvm.EntryView2Nickname = tappedItem.NickName;
+                    editvm.EntryView2Comment = tappedItem.Comment;
+                    editvm.EntryView2Vlaue = tappedItem.Value;
                     editvm.TxtBtnOnBulkOrEdit = this.PageTitle == "Edit" ? "Write" : "OK";
                     editvm.IsVisibleGridIfAddressText = editvm.IsVisibleEntryNewValue = !isBit;
                     editvm.IsSwitchWriteValueVisible = isBit;
-                    editvm.IsSwitchWriteValueToggled = tempSelectedPLC.Value == "ON";
-                    editvm.EntryKeyboard = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.INT || tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.INT2 ? Keyboard.Numeric : Keyboard.Text;
-                    editvm.EntryRange = tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.TEXT ? string.Format(AppResource.MessageID_71, Constant.CHAR_MIN_RANGE, Convert.ToString(tempSelectedPLC.TypeLength)) : tempSelectedPLC.GetRangeText();
+                    editvm.IsSwitchWriteValueToggled = tappedItem.Value == "ON";
+                    editvm.EntryKeyboard = tappedItem._displaytype == FENVOTIXHelper.DisplayType.INT || tappedItem._displaytype == FENVOTIXHelper.DisplayType.INT2 ? Keyboard.Numeric : Keyboard.Text;
+                    editvm.EntryRange = tappedItem._displaytype == FENVOTIXHelper.DisplayType.TEXT ? string.Format(AppResource.MessageID_71, Constant.CHAR_MIN_RANGE, Convert.ToString(tappedItem.TypeLength)) : tappedItem.GetRangeText();
                     await Application.Current.MainPage.ShowPopupAsync(new DataViewEditPopup(editvm));
                     MyBaseViewModel.closeDialog();
                     return;
@@ -1108,23 +1108,23 @@ namespace RemotePLC.ViewModels.DataViewVM
                 // In edit mode, tapping a BIT row flips the pending value. If the flipped value
                 // equals the current reading, the row reverts to its normal colour and leaves the
                 // pending set.
-                if (this.PageTitle == "Remote PLC Monitor" && this.IsToggle && tempSelectedPLC._displaytype == FENVOTIXHelper.DisplayType.BIT)
+                if (this.PageTitle == "Remote PLC Monitor" && this.IsToggle && tappedItem._displaytype == FENVOTIXHelper.DisplayType.BIT)
                 {
-                    tempSelectedPLC.IsToggledNewValue = !tempSelectedPLC.IsToggledNewValue;
-                    tempSelectedPLC.PLCFrameBGColor = AppTheme == AppTheme.Light ? Colors.LightYellow : Colors.Gray;
-                    if (tempSelectedPLC.IsToggledNewValue && tempSelectedPLC.Value == "ON")
+                    tappedItem.IsToggledNewValue = !tappedItem.IsToggledNewValue;
+                    tappedItem.PLCFrameBGColor = AppTheme == AppTheme.Light ? Colors.LightYellow : Colors.Gray;
+                    if (tappedItem.IsToggledNewValue && tappedItem.Value == "ON")
                     {
-                        filledItems.Remove(tempSelectedPLC);
-                        tempSelectedPLC.PLCFrameBGColor = AppTheme == AppTheme.Light ? ColorCodes.SmokeColor : ColorCodes.DarkPLCFrameBgColor;
+                        filledItems.Remove(tappedItem);
+                        tappedItem.PLCFrameBGColor = AppTheme == AppTheme.Light ? ColorCodes.SmokeColor : ColorCodes.DarkPLCFrameBgColor;
                     }
-                    else if (!tempSelectedPLC.IsToggledNewValue && tempSelectedPLC.Value == "OFF")
+                    else if (!tappedItem.IsToggledNewValue && tappedItem.Value == "OFF")
                     {
-                        filledItems.Remove(tempSelectedPLC);
-                        tempSelectedPLC.PLCFrameBGColor = AppTheme == AppTheme.Light ? ColorCodes.SmokeColor : ColorCodes.DarkPLCFrameBgColor;
+                        filledItems.Remove(tappedItem);
+                        tappedItem.PLCFrameBGColor = AppTheme == AppTheme.Light ? ColorCodes.SmokeColor : ColorCodes.DarkPLCFrameBgColor;
                     }
-                    else if (!filledItems.ContainsKey(tempSelectedPLC))
+                    else if (!filledItems.ContainsKey(tappedItem))
                     {
-                        filledItems.Add(tempSelectedPLC, true);
+                        filledItems.Add(tappedItem, true);
                     }
 
                     if (filledItems.Count == 0)
@@ -2121,14 +2121,14 @@ namespace RemotePLC.ViewModels.DataViewVM
                     // so it is dropped.
                     byte[] asciiBytes = Encoding.ASCII.GetBytes(txt);
                     char lastchar = txt.Last();
-                    var last_index = asciiBytes.Last();
+                    var lastByte = asciiBytes.Last();
 
-                    if (last_index == 63 && lastchar != '?')
+                    if (lastByte == 63 && lastchar != '?')
                     {
                         return txt.Remove(txt.Length - 1);
                     }
 
-                    if (last_index == 10)
+                    if (lastByte == 10)
                     {
                         return txt.Remove(txt.Length - 1);
                     }
@@ -2331,8 +2331,8 @@ namespace RemotePLC.ViewModels.DataViewVM
                             {
                                 // The hex text is parsed as a long and compared with the limits
                                 // cast to ushort, so the usable range is 0..0xFFFF.
-                                long ul_value = long.Parse(newValue, System.Globalization.NumberStyles.HexNumber);
-                                if (ul_value >= (ushort)item.GetMin() && ul_value <= (ushort)item.GetMax())
+                                long hexValue = long.Parse(newValue, System.Globalization.NumberStyles.HexNumber);
+                                if (hexValue >= (ushort)item.GetMin() && hexValue <= (ushort)item.GetMax())
                                 {
                                     if (item.ImgValidTick.ToString() == this.svgtickimgyellow.ToString())
                                     {
@@ -2359,8 +2359,8 @@ namespace RemotePLC.ViewModels.DataViewVM
                             newValue = this.CheckValueIsValid(newValue, Constant.REGEX_HEX, item);
                             if (newValue != string.Empty)
                             {
-                                long ul_value = long.Parse(newValue, System.Globalization.NumberStyles.HexNumber);
-                                if (ul_value >= (uint)item.GetMin() && ul_value <= (uint)item.GetMax())
+                                long hexValue = long.Parse(newValue, System.Globalization.NumberStyles.HexNumber);
+                                if (hexValue >= (uint)item.GetMin() && hexValue <= (uint)item.GetMax())
                                 {
                                     if (item.ImgValidTick.ToString() == this.svgtickimgyellow.ToString())
                                     {
