@@ -79,19 +79,18 @@ namespace RemotePLC.ViewModels.DataViewVM {
             }
         }
 
-        private async void OnEngineSelection(string _engineSelected)
+        private async void OnEngineSelection(string engineName)
         {
             // Disables the list while navigating so a second selection cannot start another jump.
             IsEnable = false;
             try
             {
-                string engineName = _engineSelected;
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
                 parameters.Add("selectedEngine", engineName);
                 await OnPageJump("DataView_View",parameters);
 
                 //Add the engine opened to recently list
-                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC \n Monitor", _engineSelected);
+                ClickPLC.SelectedPLC.DB.AddToRecently("Remote PLC \n Monitor", engineName);
             }
             catch (Exception ex)
             {

@@ -1014,10 +1014,9 @@ namespace RemotePLC.ViewModels.MonitorVM
                 // With a count of exactly 1, this finds the single list whose UseThisList is set.
                 DataViewItem objDataViewItemNotEmpty = objRemotePLC.RemotePLCSettingItems.DataView.Where(x => x.UseThisList).FirstOrDefault();
                 param.Selectedengine = objDataViewItemNotEmpty.ListName;
-                string value = param.Selectedengine;
                 Dictionary<string, object> paramters = new Dictionary<string, object>()
                 {
-                    {"selectedEngine", value},
+                    {"selectedEngine", param.Selectedengine},
                 };
 
                 await OnPageJump("DataView_View", paramters);
