@@ -15,7 +15,7 @@ namespace RemotePLC.Utilities
         /// initialization, which runs once even when several threads touch the class at the same
         /// time. After construction the dictionary is only read, never written.
         /// </summary>
-        private static readonly ModuleList obj = new ModuleList();
+        private static readonly ModuleList instance = new ModuleList();
 
         /// <summary>
         /// The constructor runs exactly once, from the static field initializer, so the whole
@@ -515,8 +515,8 @@ namespace RemotePLC.Utilities
         /// never throws here.
         /// </summary>
         public static string GetName(ModuleID id) {
-            if (obj.modules.ContainsKey(id)) {
-                return obj.modules[id].Name;
+            if (instance.modules.ContainsKey(id)) {
+                return instance.modules[id].Name;
             }
 
             return "unknown";
@@ -527,8 +527,8 @@ namespace RemotePLC.Utilities
         /// exist wherever this result is loaded.
         /// </summary>
         public static string GetImage(ModuleID id) {
-            if (obj.modules.ContainsKey(id)) {
-                return obj.modules[id].Image;
+            if (instance.modules.ContainsKey(id)) {
+                return instance.modules[id].Image;
             }
 
             return "unknown.png";
@@ -540,8 +540,8 @@ namespace RemotePLC.Utilities
         /// makes to it, including its LED list, is seen by every other caller.
         /// </summary>
         public static Module Get(ModuleID id) {
-            if (obj.modules.ContainsKey(id)) {
-                return obj.modules[id];
+            if (instance.modules.ContainsKey(id)) {
+                return instance.modules[id];
             }
 
             return null;
