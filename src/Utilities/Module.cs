@@ -319,13 +319,13 @@ namespace RemotePLC.Utilities
         /// Copies the layout only. The state array is new and zeroed, so the copy starts with every
         /// lamp off.
         /// </summary>
-        public LEDInfo(LEDInfo obj)
+        public LEDInfo(LEDInfo other)
         {
-            this.type = obj.type;
-            this.pt = obj.pt;
-            this.count = obj.count;
-            this.offset = obj.offset;
-            this.isVertical = obj.isVertical;
+            this.type = other.type;
+            this.pt = other.pt;
+            this.count = other.count;
+            this.offset = other.offset;
+            this.isVertical = other.isVertical;
 
             this.state = new byte[this.count];
         }
