@@ -38,10 +38,9 @@ namespace RemotePLC.Models
             set
             {
                 _module = value;
-                foreach(var i in _module.lstLEDs)
+                foreach(var led in _module.lstLEDs)
                 {
-                    LEDInfo j = new LEDInfo(i);                    
-                    lstLEDs.Add(j);
+                    lstLEDs.Add(new LEDInfo(led));
                 }
             }
         }
@@ -68,11 +67,11 @@ namespace RemotePLC.Models
                 foreach(var m in analogInfo.ConfigData)
                 {
                     // An input type of -1 means the unit value is used instead.
-                    var (a, b, c) = Module.getAnalogInfo(moduleStatus, (m.inputType == -1) ? m.unit : m.inputType, (TemperatureUnit)analogInfo.TemperatureUnit, i); //temperature unit
+                    var (unit, channelPrefix, channelNo) = Module.getAnalogInfo(moduleStatus, (m.inputType == -1) ? m.unit : m.inputType, (TemperatureUnit)analogInfo.TemperatureUnit, i); //temperature unit
 
-                    this.units[i] = a;
+                    this.units[i] = unit;
                     // Joins the two parts with the address, e.g. "DF" + "" + "[1]".
-                    this.analogRegisters[i] = b +""+c+"["+m.address+"]";
+                    this.analogRegisters[i] = channelPrefix +""+channelNo+"["+m.address+"]";
 
                     i++;    
                 }
