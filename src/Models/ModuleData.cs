@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using RemotePLC.Utilities.ModuleInfo;
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
-using ModuleInfo_DLL = RemotePLC.Utilities.ModuleInfo;
 
 namespace RemotePLC.Models
 {
@@ -21,7 +20,7 @@ namespace RemotePLC.Models
         
         public byte[] Input;
         public byte[] Output;
-        public ModuleInfo_DLL.ModuleStatus moduleStatus;
+        public ModuleStatus moduleStatus;
         public SystemMonitorAnalogInfo analogInfo;  //Use this to store the complete analog info
         public bool bBlankPLUSIO;
         public String[] analogValues;

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 using static RemotePLC.FENVOTIXComm.FENVOTIXHelper;
-using ModuleInfo_DLL = RemotePLC.Utilities.ModuleInfo;
+using RemotePLC.Utilities.ModuleInfo;
 
 namespace RemotePLC.Models
 {
@@ -32,7 +32,7 @@ namespace RemotePLC.Models
 
             // Replaces the shared static slot table, so status must be rebuilt with
             // UpdateModuleInfo afterwards.
-            moduleInfo = new ModuleInfo_DLL.ModuleInformation();
+            moduleInfo = new ModuleInformation();
 
             List<ModuleData> lstModule = new List<ModuleData>();
             int index_I = 0;
@@ -56,7 +56,7 @@ namespace RemotePLC.Models
             return lstModule;
         }
 
-        public static ModuleInfo_DLL.ModuleInformation moduleInfo = new ModuleInfo_DLL.ModuleInformation();
+        public static ModuleInformation moduleInfo = new ModuleInformation();
 
         /// <summary>
         /// Fills the shared slot table by list position. A module with no analog inputs or outputs
