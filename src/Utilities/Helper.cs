@@ -75,8 +75,7 @@ namespace RemotePLC.Utilities
                 {
                     if (part.Contains("identifier"))
                     {
-                        var strip = part.Substring(part.Length - 12);
-                        return strip;
+                        return part.Substring(part.Length - 12);
                     }
                 }
             }
@@ -92,10 +91,10 @@ namespace RemotePLC.Utilities
             try
             {
                 string sJson;
-                string sTemp = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.RemotePLCSetting];
-                if (File.Exists(sTemp))
+                string sFilePath = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.RemotePLCSetting];
+                if (File.Exists(sFilePath))
                 {
-                    using StreamReader r = new StreamReader(sTemp);
+                    using StreamReader r = new StreamReader(sFilePath);
                     sJson = r.ReadToEnd();
                     return JsonConvert.DeserializeObject<RemotePLCJsonDataFinal>(sJson);
                 }
@@ -112,10 +111,10 @@ namespace RemotePLC.Utilities
             try
             {
                 string sJson;
-                string sTemp = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.RemotePLCDataView];
-                if (File.Exists(sTemp))
+                string sFilePath = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.RemotePLCDataView];
+                if (File.Exists(sFilePath))
                 {
-                    using StreamReader r = new StreamReader(sTemp);
+                    using StreamReader r = new StreamReader(sFilePath);
                     sJson = r.ReadToEnd();
                     return JsonConvert.DeserializeObject<DataViewJsonDataFinal>(sJson);
                 }
@@ -133,8 +132,8 @@ namespace RemotePLC.Utilities
             try
             {
                 string sCsv;
-                string sTemp = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.AddressTable];
-                using (StreamReader r = new StreamReader(sTemp))
+                string sFilePath = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.AddressTable];
+                using (StreamReader r = new StreamReader(sFilePath))
                 {
                     sCsv = r.ReadToEnd();
                 }
@@ -156,10 +155,10 @@ namespace RemotePLC.Utilities
             try
             {
                 string sCsv;
-                string sTemp = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.QR];
-                if (File.Exists(sTemp))
+                string sFilePath = sFolderPath + "/" + RemotePLCZipParser.FileName[(int)RemotePLCZipParser.FileTypes.QR];
+                if (File.Exists(sFilePath))
                 {
-                    using (StreamReader r = new StreamReader(sTemp))
+                    using (StreamReader r = new StreamReader(sFilePath))
                     {
                         sCsv = r.ReadToEnd();
                     }
@@ -264,9 +263,9 @@ namespace RemotePLC.Utilities
             try
             {
                 ZipEntry theEntry = new ZipEntry(Path.GetFileNameWithoutExtension(zipFilePath));
-                using FileStream streamReader = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
+                using FileStream zipFileStream = new FileStream(zipFilePath, FileMode.Open, FileAccess.Read);
 
-                using ZipInputStream zipInputStream = new ZipInputStream(streamReader);
+                using ZipInputStream zipInputStream = new ZipInputStream(zipFileStream);
 
                 theEntry = zipInputStream.GetNextEntry();
 
@@ -288,34 +287,34 @@ namespace RemotePLC.Utilities
                         theEntry = zipInputStream.GetNextEntry();
                         continue;
                     }
-                    string unzipFileName = Path.GetDirectoryName(unzipFilePath);
+                    string unzipDirectory = Path.GetDirectoryName(unzipFilePath);
 
-                    if (!Directory.Exists(unzipFileName))
+                    if (!Directory.Exists(unzipDirectory))
                     {
-                        Directory.CreateDirectory(unzipFileName);
+                        Directory.CreateDirectory(unzipDirectory);
                     }
 
                     if (theEntry.IsFile)
                     {
-                        using FileStream fulloutPutStream = new FileStream(unzipFilePath, FileMode.Create, FileAccess.Write);
+                        using FileStream outputStream = new FileStream(unzipFilePath, FileMode.Create, FileAccess.Write);
                         int size;
                         byte[] data = new byte[4096];
                         do
                         {
                             size = zipInputStream.Read(data, 0, data.Length);
-                            fulloutPutStream.Write(data, 0, size);
+                            outputStream.Write(data, 0, size);
                         }
                         while (size > 0);
 
 
-                        fulloutPutStream.Close();
+                        outputStream.Close();
                     }
 
                     theEntry = zipInputStream.GetNextEntry();
                 }
                 zipInputStream.Close();
 
-                streamReader.Close();
+                zipFileStream.Close();
 
                 return true;
             }
@@ -377,16 +376,16 @@ namespace RemotePLC.Utilities
         }
         public static bool ParseMemoryAddress(string memoryAddress, out string memory, out int address)
         {
-            string memoryAddressTemp = memoryAddress.ToUpper();
+            string upperMemoryAddress = memoryAddress.ToUpper();
             memory = "";
             address = 0;
 
             int totalMemoryAddress = 16;
-            string[] sKV_ = new string[] { "XD", "X", "YD", "Y", "TXT", "TD", "T", "CTD", "CT", "C", "SC", "SD", "DD", "DH", "DF", "DS" };
+            string[] memoryNames = new string[] { "XD", "X", "YD", "Y", "TXT", "TD", "T", "CTD", "CT", "C", "SC", "SD", "DD", "DH", "DF", "DS" };
 
             for (int index = 0; index < totalMemoryAddress; ++index)
             {
-                int i = memoryAddressTemp.IndexOf(sKV_[index]);
+                int i = upperMemoryAddress.IndexOf(memoryNames[index]);
                 if (i != -1)
                 {
                     // found a match. Now check if the position is at the beginning of the string
@@ -399,8 +398,8 @@ namespace RemotePLC.Utilities
                             case (int)AddressType.Y:
                             case (int)AddressType.T:
                             case (int)AddressType.C:
-                                memory = memoryAddressTemp.Substring(0, 1);
-                                if(Int32.TryParse(memoryAddressTemp.Substring(1), out address))
+                                memory = upperMemoryAddress.Substring(0, 1);
+                                if(Int32.TryParse(upperMemoryAddress.Substring(1), out address))
                                 {
                                     return true;
                                 }
@@ -415,16 +414,16 @@ namespace RemotePLC.Utilities
                             case (int)AddressType.DH:
                             case (int)AddressType.DF:
                             case (int)AddressType.DS:
-                                memory = memoryAddressTemp.Substring(0, 2);
-                                if (Int32.TryParse(memoryAddressTemp.Substring(2), out address))
+                                memory = upperMemoryAddress.Substring(0, 2);
+                                if (Int32.TryParse(upperMemoryAddress.Substring(2), out address))
                                 {
                                     return true;
                                 }
                                 break;
                             case (int)AddressType.TXT:
                             case (int)AddressType.CTD:
-                                memory = memoryAddressTemp.Substring(0, 3);
-                                if (Int32.TryParse(memoryAddressTemp.Substring(3), out address))
+                                memory = upperMemoryAddress.Substring(0, 3);
+                                if (Int32.TryParse(upperMemoryAddress.Substring(3), out address))
                                 {
                                     return true;
                                 }
