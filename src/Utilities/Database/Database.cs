@@ -39,14 +39,14 @@ namespace RemotePLC.Utilities.Database
 
             try
             {
-                var Directory = ClickPLC.SelectedPLC.DirectoryPath;
-                if (!System.IO.Directory.Exists(Directory)) System.IO.Directory.CreateDirectory(Directory);
+                var directoryPath = ClickPLC.SelectedPLC.DirectoryPath;
+                if (!System.IO.Directory.Exists(directoryPath)) System.IO.Directory.CreateDirectory(directoryPath);
 
-                database = new SQLiteAsyncConnection(Path.Combine(Directory, Database.DB_NAME), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
+                database = new SQLiteAsyncConnection(Path.Combine(directoryPath, Database.DB_NAME), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache);
 
                 // Checked after the connection is opened with the Create flag, so this test must
                 // not be moved after any query that would create the file.
-                if (!File.Exists(Path.Combine(Directory, Database.DB_NAME)))
+                if (!File.Exists(Path.Combine(directoryPath, Database.DB_NAME)))
                 {
                     if (CreateLocalTablesAsync(database))
                     {
