@@ -165,9 +165,9 @@ namespace RemotePLC.Models
         {
             ImgSrcBlinkButton = ImageSource.FromFile("fluorescent_fill0_wght400_grad0_opsz.png");
         }
-        public ClickPLC(String plc, string ipaddress,ModuleID cpuid, String mac)
+        public ClickPLC(String name, string ipaddress,ModuleID cpuid, String mac)
         {
-            this.Name = plc;
+            this.Name = name;
             this.IPAddress = ipaddress;
             this.CPUID = cpuid;
             this.MAC = mac;
