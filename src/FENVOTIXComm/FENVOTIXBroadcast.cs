@@ -176,9 +176,9 @@ namespace RemotePLC.FENVOTIXComm
                 //6 bytes, space for MAC (can be any)
                 byte[] packet = GetBlinkCommand("0.0.0.0", "52:45:4D:69:4F:53");
 
-                await ClickPLC.tempbleadapter.ConnectAsync(bleDevice);
-                await ClickPLC.tempbleadapter.WriteAsync(packet);
-                await ClickPLC.tempbleadapter.DisconnectAsync(bleDevice);
+                await ClickPLC.browseBleAdapter.ConnectAsync(bleDevice);
+                await ClickPLC.browseBleAdapter.WriteAsync(packet);
+                await ClickPLC.browseBleAdapter.DisconnectAsync(bleDevice);
 
                 bIsBlinking = false;
 

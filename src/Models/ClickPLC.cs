@@ -207,7 +207,7 @@ namespace RemotePLC.Models
         public List<ModuleData> lstModuleData;
         public AnalogData analogData;
 
-        public static BLESPPAdapter tempbleadapter=null;
+        public static BLESPPAdapter browseBleAdapter=null;
 
         public List<DataViewAddressSQLite> addressTable;
         public List<QRDataSQLite> qrData;

@@ -274,7 +274,7 @@ namespace RemotePLC.ViewModels.LogInVM
                         _bLESPPAdapter.StartScan();
                     }
                     // Stored statically so other screens can reach the same adapter.
-                    ClickPLC.tempbleadapter = _bLESPPAdapter;
+                    ClickPLC.browseBleAdapter = _bLESPPAdapter;
                 }
             }
             catch (Exception ex)
