@@ -40,9 +40,9 @@ namespace RemotePLC
 					ClickPLC.APPSTATE != ClickPLC.AppState.LoggedOut)
 				{
 					Constant.dtLastResumeTime = DateTime.Now;
-					var delta = (Constant.dtLastResumeTime - Constant.dtLastSleepTime).TotalSeconds <
+					var resumedInTime = (Constant.dtLastResumeTime - Constant.dtLastSleepTime).TotalSeconds <
 					            (Constant.APPMODE == Constant.AppMode.ModeBLE ? 28 : 30);
-					if (delta)
+					if (resumedInTime)
 					{
 						if (Constant.APPMODE == Constant.AppMode.ModeBLE)
 						{
