@@ -8,10 +8,9 @@ public static class ErrorLogging
         try
         {
             // show toast
-            string sToast = toast;
-            if (!string.IsNullOrEmpty(sToast))
+            if (!string.IsNullOrEmpty(toast))
             {
-                HelperFunc.ShowToast(sToast);
+                HelperFunc.ShowToast(toast);
             }
 
         }
