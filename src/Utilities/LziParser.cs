@@ -13,14 +13,14 @@ namespace RemotePLC.Utilities
 
             byte[] data = File.ReadAllBytes(sLziFile);
 
-            byte[] tempByteArr = new byte[4];
+            byte[] offsetBytes = new byte[4];
 
             for (int i = 0; i < 4; i++)
             {
-                tempByteArr[i] = data[RemotePLCZipDataStartAddress + (3 - i)];
+                offsetBytes[i] = data[RemotePLCZipDataStartAddress + (3 - i)];
             }
 
-            int iOffset = BitConverter.ToInt32(tempByteArr, 0);
+            int iOffset = BitConverter.ToInt32(offsetBytes, 0);
 
             string sPath = Path.GetDirectoryName(sLziFile) + "/data.zip";
             var oFileStream = File.Create(sPath);
