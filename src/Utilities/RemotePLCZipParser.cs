@@ -19,7 +19,7 @@ namespace RemotePLC.Utilities
         private static readonly int[] FileDataOffset = new int[(int)FileTypes.MAX_FILE_TYPES] { 0x44, 0x44, 0x44, 0x44 };
         static public string[] FileName = new string[(int)FileTypes.MAX_FILE_TYPES] {"Address Table.csv", "Remote PLC Setting.json", "Remote PLC DataView.json", "QR.csv"};    
 
-        static int ToIntAfterSwap(byte[] data, int index)
+        static int ReadInt32(byte[] data, int index)
         {
             return BitConverter.ToInt32(data, index);
         }
@@ -30,11 +30,11 @@ namespace RemotePLC.Utilities
 
             for (int i = 0; i < (int)FileTypes.MAX_FILE_TYPES; ++i)
             {
-                int size = ToIntAfterSwap(data, FileSizeAddress[i]);
+                int size = ReadInt32(data, FileSizeAddress[i]);
                 // check if file is included in the zip file
                 if (size != 0)
                 {
-                    int iOffset = ToIntAfterSwap(data, FileStartAddress[i]);
+                    int iOffset = ReadInt32(data, FileStartAddress[i]);
                     var oFileStream = File.Create(Path.GetDirectoryName(sFile) + "/" + FileName[i]);
                     oFileStream.Write(data, iOffset + FileDataOffset[i], size - FileDataOffset[i]);
                     oFileStream.Close();
