@@ -57,11 +57,11 @@ namespace RemotePLC.Models
                 ModuleID id = module.module.ID;
                 uint category = module.module.Category;
                 UInt16 category_detail;
-                category_detail = (UInt16)((category & 0xFF));
+                category_detail = (UInt16)(category & (uint)ModuleCategory.SUBCTG);
 
                 // Bit 0x800 of the category marks a PLUS IO module. Blank PLUS IO slots are
                 // flagged and skipped, but they still count toward the PLUS IO index.
-                if (((category & 0x00007F00) & 0x00000800) != 0)       //PLUS IO
+                if (((category & (uint)ModuleCategory.MAINCTG) & (uint)ModuleCategory.MAINCTG_SLOT) != 0)       //PLUS IO
                 {
                     if(!_lstModules[i].bBlankPLUSIO)
                     {
@@ -73,7 +73,7 @@ namespace RemotePLC.Models
                         continue;
                     }
 
-                    if ((category_detail & 0x02) != 0)
+                    if ((category_detail & (uint)ModuleCategory.SUBCTG_SLOT_DIG_ANLG_INOUT) != 0)
                     {
                         Int32 nReadCount = 8;
 
@@ -109,7 +109,7 @@ namespace RemotePLC.Models
                         m_nAnalogLowDataSPDReadSize[i] = (Int32)(nReadCount * 2);
                     }
                 }
-                else if ((category_detail & 0x04) != 0 || (category_detail & 0x08) != 0 || (category_detail & 0x10) != 0)
+                else if ((category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGIN) != 0 || (category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGOUT) != 0 || (category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGINOUT) != 0)
                 {
                     Int32 nReadCount = 4;
 
@@ -155,9 +155,9 @@ namespace RemotePLC.Models
 
             if (0 < _lstModules.Count)
             {
-                UInt16 category_detail = (UInt16)(_lstModules[0].module.Category & 0xFF);
+                UInt16 category_detail = (UInt16)(_lstModules[0].module.Category & (uint)ModuleCategory.SUBCTG);
                 // A CPU with built-in analog reads 4.
-                if ((category_detail & 0x04) != 0 || (category_detail & 0x40) != 0)
+                if ((category_detail & (uint)ModuleCategory.SUBCTG_CPU_ANLG) != 0 || (category_detail & (uint)ModuleCategory.SUBCTG_CPU_ANLG_ETHER) != 0)
                 {
                     m_nAnalogLowDataSPDReadSize[0] = 4;
                 }
