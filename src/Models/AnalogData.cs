@@ -106,7 +106,7 @@ namespace RemotePLC.Models
                         }
 
                         // Word count times 2, e.g. 8 words gives a size of 16.
-                        m_nAnalogLowDataSPDReadSize[i] = (Int32)(nReadCount * 2);
+                        m_nAnalogLowDataSPDReadSize[i] = nReadCount * 2;
                     }
                 }
                 else if ((category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGIN) != 0 || (category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGOUT) != 0 || (category_detail & (uint)ModuleCategory.SUBCTG_IO_ANLGINOUT) != 0)
@@ -149,7 +149,7 @@ namespace RemotePLC.Models
                             break;
                     }
 
-                    m_nAnalogLowDataSPDReadSize[i] = (Int32)(nReadCount * 2);
+                    m_nAnalogLowDataSPDReadSize[i] = nReadCount * 2;
                 }
             }
 
