@@ -193,7 +193,7 @@ namespace RemotePLC.Models
                 }
 
             }
-            int nSLOTCount = 0;
+            int nPlusIOSlotCount = 0;
 
             // PLUS IO modules have their own index sequence, and standard slots subtract the PLUS
             // IO slots seen so far. For example, with slot 1 as PLUS IO, slot 2 is read as slot 1.
@@ -203,7 +203,7 @@ namespace RemotePLC.Models
                 if (m_nAnalogLowDataSPDReadSize[nSlotNo] <= 0)
                 {
                     if (m_bPLUSIO[nSlotNo] || m_bBlankPLUSIO[nSlotNo])
-                        nSLOTCount++;
+                        nPlusIOSlotCount++;
                     continue;
                 }
 
@@ -214,12 +214,12 @@ namespace RemotePLC.Models
                     UInt16[]? results = null;
                     if (m_bPLUSIO[nSlotNo])
                     {
-                        results = await FenvotixComm.GetIOPLUSAnalogPhysicalValue(nSLOTCount, nReadSize);
-                        nSLOTCount++;
+                        results = await FenvotixComm.GetIOPLUSAnalogPhysicalValue(nPlusIOSlotCount, nReadSize);
+                        nPlusIOSlotCount++;
                     }
                     else
                     {
-                        results =await FenvotixComm.GetAnalogPhysicalValue(nSlotNo - nSLOTCount, nReadSize / 2);
+                        results =await FenvotixComm.GetAnalogPhysicalValue(nSlotNo - nPlusIOSlotCount, nReadSize / 2);
                     }
 
                     for (int i = 0; i < results.Length; ++i)
