@@ -112,12 +112,12 @@ namespace RemotePLC.Models
         private string errorMsg;
         private bool isEmbeddedMessage;
 
-        public Error(int ec, int et, string em, bool iem)
+        public Error(int code, int type, string message, bool embeddedMessage)
         {
-            this.errCode = ec;
-            this.errType = et;
-            this.errorMsg = em;
-            this.isEmbeddedMessage = iem;
+            this.errCode = code;
+            this.errType = type;
+            this.errorMsg = message;
+            this.isEmbeddedMessage = embeddedMessage;
         }
 
         public int Code { get { return this.errCode; } }
