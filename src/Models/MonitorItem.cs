@@ -383,14 +383,14 @@ namespace RemotePLC.Models
             // and addr arguments; XD and YD addresses take the arguments as given.
             if((memoryAddress.StartsWith('X') && !memoryAddress.StartsWith("XD")) || (memoryAddress.StartsWith('Y') && !memoryAddress.StartsWith("YD")))
             {
-                string _mtype;
-                int _mtypeadd;
-                HelperFunc.ParseMemoryAddress(memoryAddress, out _mtype, out _mtypeadd);
-                this.Address = _mtypeadd;
-                this.MemoryType = _mtype;
+                string parsedMemoryType;
+                int parsedAddress;
+                HelperFunc.ParseMemoryAddress(memoryAddress, out parsedMemoryType, out parsedAddress);
+                this.Address = parsedAddress;
+                this.MemoryType = parsedMemoryType;
                 // The address is rebuilt with a zero-padded three-digit number, so a parsed number
                 // 5 is stored as the type followed by "005".
-                this.MemoryAddress = _mtype + _mtypeadd.ToString("000");
+                this.MemoryAddress = parsedMemoryType + parsedAddress.ToString("000");
             }
             else
             {
