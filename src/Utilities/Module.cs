@@ -220,23 +220,23 @@ namespace RemotePLC.Utilities
                     {
                         if (IsCPUID(moduleStatus.nModuleID))
                         {
-                            inputType = 2; // set default for CPU module dynamically to display in 'V'
+                            inputType = VOLTAGE_1; // set default for CPU module dynamically to display in 'V'
                         }
                         else
                         {
                             switch (moduleStatus.nModuleID)
                             {
                                 case ModuleID.IO_C0_04AD_1:
-                                    inputType = 0;
+                                    inputType = CURRENT_1;
                                     break;
                                 case ModuleID.IO_C0_04AD_2:
-                                    inputType = 3;
+                                    inputType = VOLTAGE_2;
                                     break;
                                 case ModuleID.IO_C0_04AD2DA_1:
-                                    inputType = 0;
+                                    inputType = CURRENT_1;
                                     break;
                                 case ModuleID.IO_C0_04AD2DA_2:
-                                    inputType = 3;
+                                    inputType = VOLTAGE_2;
                                     break;
 
                                 case ModuleID.IO_C0_04AD:
@@ -250,26 +250,26 @@ namespace RemotePLC.Utilities
                                 case ModuleID.IO_C0_08DA_2:
                                 case ModuleID.IO_C0_16ADH_1:
                                 case ModuleID.IO_C0_16ADH_2:
-                                    inputType = 0; // set default for IO module dynamically to display in 'mA'
+                                    inputType = CURRENT_1; // set default for IO module dynamically to display in 'mA'
                                     break;
                                 default:
                                     var rawId = (int)moduleStatus.nModuleID;
                                     // This raw ID range defaults to volts, and any other unlisted
                                     // module defaults to milliamps.
                                     if (0x2010 <= rawId && rawId <= 0x2013)
-                                        inputType = 2; // set default for IO module dynamically to display in 'V'
+                                        inputType = VOLTAGE_1; // set default for IO module dynamically to display in 'V'
                                     else
-                                        inputType = 0; // set default for IO module dynamically to display in 'mA'
+                                        inputType = CURRENT_1; // set default for IO module dynamically to display in 'mA'
                                     break;
                             }
                         }
                     }
                     // Generic analog types: 0 and 1 are milliamps, 2 and 3 are volts.
-                    if (0 <= inputType && inputType <= 1)
+                    if (CURRENT_1 <= inputType && inputType <= CURRENT_2)
                     {
                         OpUnit = $"mA";
                     }
-                    else if (2 <= inputType && inputType <= 3)
+                    else if (VOLTAGE_1 <= inputType && inputType <= VOLTAGE_2)
                     {
                         OpUnit = $"V";
                     }
