@@ -366,11 +366,11 @@ namespace RemotePLC.Utilities.Database
                     string deleteQuery = "DELETE FROM Recently WHERE ID = (SELECT MIN(ID) FROM Recently WHERE AccountName = ?)";
                     // A null account name is matched as an empty string, both here and in the
                     // delete queries below.
-                    await database.ExecuteAsync(deleteQuery, ClickPLC.SelectedPLC.AccountName ?? "");
+                    await database.ExecuteAsync(deleteQuery, account);
                 }
                 //duplicate delete from current list
                 var deleteduplicate = "DELETE FROM Recently WHERE RecentModule = ? AND RecentItem = ? AND AccountName = ?";
-                await database.ExecuteAsync(deleteduplicate, recently.RecentModule ?? "", recently.RecentItem ?? "", ClickPLC.SelectedPLC.AccountName ?? "");
+                await database.ExecuteAsync(deleteduplicate, recently.RecentModule ?? "", recently.RecentItem ?? "", account);
             }
             catch (System.Exception)
             {
